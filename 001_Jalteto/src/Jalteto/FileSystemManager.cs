@@ -1,0 +1,521 @@
+using CloudAPI_Task;
+namespace Jalteto
+{
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+	using System.IO;
+	using System.IO.IsolatedStorage;
+	using System.Windows;
+	using System.Windows.Controls;
+	using System.Windows.Media.Imaging;
+	using System.Windows.Shapes;
+	using Utility.IsolatedHelper;
+	using CloudAPI_Task;
+	using Microsoft.Phone.Controls;
+	using Utility;
+	using CommonLibrary.UtilitiesClass;
+
+	public class FileSystemManager
+	{
+
+		public delegate void RenameFileNotification(long fileId, CARespFile _newFile, SystemFolderId _systemFolderId);
+
+		public delegate void RemoveFileNotification(long fileId, long _parentFolderId, SystemFolderId _systemFolderId);
+
+		public delegate void AddFileNotification(long _parentFolderId, SystemFolderId _systemFolderId, CARespFile _file);
+
+		public delegate void FolderDidChangeNotification(long _parentFolderId, SystemFolderId _systemFolderId, IList<CARespFile> _fileList);
+
+		private static volatile FileSystemManager _instance = null;
+
+		private static readonly object lockHelper = new object();
+
+		public FileSystemHelper _helper;
+		private Dictionary<long, Dictionary<string, long>> dictSearchIndex = new Dictionary<long, Dictionary<string, long>>();
+
+		public FolderDidChangeNotification OnFolderDidChangeNotification;
+
+		public AddFileNotification OnAddFileNotification;
+
+		public RemoveFileNotification OnRemoveFileNotification;
+
+		public RenameFileNotification OnRenameFileNotification;
+
+		private FileSystemManager()
+		{
+			this._helper = new FileSystemHelper();
+		}
+
+		public static FileSystemManager CreateInstance()
+		{
+			if (FileSystemManager._instance == null)
+			{
+				lock (FileSystemManager.lockHelper)
+				{
+					if (FileSystemManager._instance == null)
+					{
+						FileSystemManager._instance = new FileSystemManager();
+					}
+				}
+			}
+			return FileSystemManager._instance;
+		}
+
+		public void clearAllFileCache()
+		{
+			UploadPhotoManager.CreateInstance().ClearUploadList();
+			UploadPhotoManager.CreateInstance().clearRequest();
+			IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication();
+			userStoreForApplication.PurgeDirectory(UploadPhotoManager.GetUserPhotoDirectory());
+		}
+
+		public object loadFolderFormNet(long folderId, SystemFolderId systemFolderId)
+		{
+			CAReqListFile cAReqListFile = new CAReqListFile();
+			cAReqListFile.folderId = folderId;
+			cAReqListFile.recursive = RecursiveFlag.NotRecursive;
+			cAReqListFile.fileType = FileType.FileAndFolder;
+			cAReqListFile.iconOption = IconOption.LargeIcon;
+			cAReqListFile.mediaType = MediaType.All;
+			cAReqListFile.mediaAttr = GetMediaAttr.NotGet;
+			cAReqListFile.pageNum = 1;
+			cAReqListFile.pageSize = 5000;
+			CATaskListFiles cATaskListFiles = (CATaskListFiles)CloudAPI.CreateInstance().listFiles(cAReqListFile);
+			cATaskListFiles.RequestHttp();
+			cATaskListFiles.OnListFilesResponse += new CATaskListFiles.ListFilesResponse(this.OnListFilesResponse);
+			this.setSearchTask(cATaskListFiles, (long)((int)systemFolderId));
+			return cATaskListFiles;
+		}
+
+		public object loadFolder(long folderId, SystemFolderId systemFolderId, bool forceReload)
+		{
+			return this.loadFolderFormNet(folderId, systemFolderId);
+		}
+
+		public object listMediaFiles(long folderId, MediaType mediaType, SystemFolderId systemFolderId, bool forceReload, int pageSize, int pageNum)
+		{
+			CAReqListFile cAReqListFile = new CAReqListFile();
+			cAReqListFile.folderId = folderId;
+			cAReqListFile.recursive = (((int)systemFolderId < -10000) ? RecursiveFlag.Recursive : RecursiveFlag.NotRecursive);
+			cAReqListFile.fileType = FileType.FileOnly;
+			cAReqListFile.iconOption = IconOption.SmallAndLargeIcon;
+			cAReqListFile.mediaType = mediaType;
+			cAReqListFile.mediaAttr = GetMediaAttr.Get;
+			cAReqListFile.pageNum = pageNum;
+			cAReqListFile.pageSize = pageSize;
+			return CloudAPI.CreateInstance().listMediaFiles(cAReqListFile);
+		}
+
+		public string longliveUploadFolderName()
+		{
+			string text = UserDeviceInfo.GetDeviceName();
+			if (string.IsNullOrEmpty(text))
+			{
+				text = "WindowsPhone";
+			}
+			return string.Format("{0}相册", text);
+		}
+
+		public object createPhotoFolder(string folderPathName, long systemFolderId)
+		{
+			string directoryName = System.IO.Path.GetDirectoryName(folderPathName);
+			string fileName = System.IO.Path.GetFileName(folderPathName);
+			return CloudAPI.CreateInstance().createFolder(systemFolderId, directoryName, fileName);
+		}
+
+		public object createFolder(string folderName, long systemFolderId)
+		{
+			CATaskCreateFolder cATaskCreateFolder = (CATaskCreateFolder)CloudAPI.CreateInstance().createFolder(systemFolderId, null, folderName);
+			cATaskCreateFolder.RequestHttp();
+			cATaskCreateFolder.OnCreateFolderResponse += new CATaskCreateFolder.CreateFolderResponse(this.OnCreateFolderResponse);
+			this.setSearchTask(cATaskCreateFolder, systemFolderId);
+			return cATaskCreateFolder;
+		}
+
+		public object shareFile(CARespFile fileList, IList<string> shareMobileList, IList<string> shareEmailList)
+		{
+			return CloudAPI.CreateInstance().shareFile(fileList.fileId, shareMobileList, shareEmailList);
+		}
+
+		public bool deleteFiles(IList<CARespFile> fileList)
+		{
+			foreach (CARespFile current in fileList)
+			{
+				if (current.isFile)
+				{
+					CATaskDeleteFile cATaskDeleteFile = (CATaskDeleteFile)CloudAPI.CreateInstance().deleteFile(current.fileId);
+					cATaskDeleteFile.OnDeleteFileResponse += new CATaskDeleteFile.DeleteFileResponse(this.OnRemoveFileResponse);
+					cATaskDeleteFile.RequestHttp();
+				}
+				else
+				{
+					CATaskDeleteFolder cATaskDeleteFolder = (CATaskDeleteFolder)CloudAPI.CreateInstance().deleteFolder(current.fileId);
+					cATaskDeleteFolder.OnDeleteFolderResponse += new CATaskDeleteFolder.DeleteFolderResponse(this.OnRemoveFileResponse);
+					cATaskDeleteFolder.RequestHttp();
+				}
+			}
+			return true;
+		}
+
+		public void deleteFile(CARespFile file)
+		{
+			CloudAPITask cloudAPITask;
+			if (file.isFile)
+			{
+				cloudAPITask = (CloudAPITask)CloudAPI.CreateInstance().deleteFile(file.fileId);
+			}
+			else
+			{
+				cloudAPITask = (CloudAPITask)CloudAPI.CreateInstance().deleteFolder(file.fileId);
+			}
+			cloudAPITask.RequestHttp();
+		}
+
+		public bool renameFile(CARespFile file, string name, long folderId)
+		{
+			if (!this.canRenameFile(file))
+			{
+				return false;
+			}
+			if (file.isFile)
+			{
+				CATaskRenameFile cATaskRenameFile = (CATaskRenameFile)CloudAPI.CreateInstance().renameFile(file.fileId, name);
+				cATaskRenameFile.OnRenameFileResponse += new CATaskRenameFile.RenameFileResponse(this.OnRenameFileResponse);
+				cATaskRenameFile.RequestHttp();
+			}
+			else
+			{
+				CATaskRenameFolder cATaskRenameFolder = (CATaskRenameFolder)CloudAPI.CreateInstance().renameFolder(file.fileId, name);
+				cATaskRenameFolder.OnRenameFolderResponse += new CATaskRenameFolder.RenameFolderResponse(this.OnRenameFileResponse);
+				cATaskRenameFolder.RequestHttp();
+			}
+			return true;
+		}
+
+		public bool cutFiles(IList<CARespFile> fileList, long folderId, SystemFolderId systemFolderId)
+		{
+			if (!this.canCutFiles(fileList))
+			{
+				return false;
+			}
+			this._helper.copyCutFileList = fileList;
+			this._helper.copyCutIsCutOperation = true;
+			this._helper.copyCutSrcParentFolderId = folderId;
+			this._helper.copyCutSystemFolderId = systemFolderId;
+			return true;
+		}
+
+		public void resetCopyCutFileList()
+		{
+			this._helper.copyCutFileList = null;
+		}
+
+		public bool pasteFilesToFolder(long folderId, SystemFolderId systemFolderId)
+		{
+			if (!this.canPasteFilesToFolder(folderId, systemFolderId))
+			{
+				return false;
+			}
+			foreach (CARespFile current in this._helper.copyCutFileList)
+			{
+				if (this._helper.copyCutIsCutOperation)
+				{
+					if (current.isFile)
+					{
+						CATaskMoveFile cATaskMoveFile = (CATaskMoveFile)CloudAPI.CreateInstance().moveFile(current.fileId, folderId, string.Empty);
+						cATaskMoveFile.OnMoveFileResponse += new CATaskMoveFile.MoveFileResponse(this.OnMoveFileResponse);
+						cATaskMoveFile.RequestHttp();
+					}
+					else
+					{
+						CATaskMoveFolder cATaskMoveFolder = (CATaskMoveFolder)CloudAPI.CreateInstance().moveFolder(current.fileId, folderId, string.Empty);
+						cATaskMoveFolder.OnMoveFolderResponse += new CATaskMoveFolder.MoveFolderResponse(this.OnMoveFileResponse);
+						cATaskMoveFolder.RequestHttp();
+					}
+				}
+				else
+				{
+					CATaskCopyFile cATaskCopyFile = (CATaskCopyFile)CloudAPI.CreateInstance().copyFile(current.fileId, folderId, string.Empty);
+					cATaskCopyFile.RequestHttp();
+				}
+			}
+			this.resetCopyCutFileList();
+			this._helper.copyCutIsCutOperation = false;
+			return true;
+		}
+
+		public long longLiveFolderId(string folderPathName, long systemFolderId, bool forceCreate)
+		{
+			long num = this._helper.longLiveFolderId(folderPathName, systemFolderId);
+			if (num == -1L)
+			{
+				num = systemFolderId;
+			}
+			return num;
+		}
+
+		public Image getIconWithFile(CARespFile file, long systemFolderId)
+		{
+			return new Image
+			{
+				Source = new BitmapImage(new Uri("http://images.example/photos/sample-photo.jpg", UriKind.RelativeOrAbsolute))
+			};
+		}
+
+		public string getIconUriWithFile(CARespFile file, long systemFolderId)
+		{
+			string result = null;
+			if (file.isFile)
+			{
+				string text = System.IO.Path.GetExtension(file.fileName);
+				if (text.Length > 0)
+				{
+					text = text.Substring(1);
+					if (this._helper.isContainsMediaByName(text))
+					{
+						text = "../Resource/image/icon/icon_" + text + ".png";
+						result = text;
+					}
+					else
+					{
+						result = "../Resource/image/icon/icon_other.png";
+					}
+				}
+				if (result == null)
+				{
+					MediaType mediaType = this.getFileMediaType(file);
+					switch (mediaType)
+					{
+					case MediaType.Image:
+						result = "../Resource/image/icon/icon_image.png";
+						break;
+					case MediaType.Music:
+						result = "../Resource/image/icon/icon_music.png";
+						break;
+					case MediaType.Video:
+						result = "../Resource/image/icon/icon_video.png";
+						break;
+					case MediaType.Document:
+						result = "../Resource/image/icon/icon_document.png";
+						break;
+					case MediaType.WebPage:
+						result = "../Resource/image/icon/icon_webpage.png";
+						break;
+					default:
+						result = "../Resource/image/icon/icon_other.png";
+						break;
+					}
+				}
+			}
+			else
+			{
+				SystemFolderId systemFolderId2 = (SystemFolderId)((file.fileId < 0L) ? file.fileId : systemFolderId);
+				MediaType mediaType2 = this.getMediaTypeWithSystemFolder(systemFolderId2);
+				switch (mediaType2)
+				{
+				case MediaType.Image:
+					result = "../Resource/image/icon/icon_folder_image.png";
+					break;
+				case MediaType.Music:
+					result = "../Resource/image/icon/icon_folder_music.png";
+					break;
+				case MediaType.Video:
+					result = "../Resource/image/icon/icon_folder_video.png";
+					break;
+				case MediaType.Document:
+					result = "../Resource/image/icon/icon_folder_document.png";
+					break;
+				default:
+					if (file.fileId == 0L)
+					{
+						result = "../Resource/image/icon/icon_folder_sync.png";
+					}
+					else
+					{
+						result = "../Resource/image/icon/icon_folder.png";
+					}
+					break;
+				}
+			}
+			return result;
+		}
+
+		public MediaType getFileMediaType(CARespFile file)
+		{
+			return this._helper.getFileMediaType(file);
+		}
+
+		public MediaType getMediaTypeWithSystemFolder(SystemFolderId systemFolderId)
+		{
+			MediaType result = MediaType.All;
+			switch (systemFolderId)
+			{
+			case SystemFolderId.SystemFolderId_SearchMusic:
+			case SystemFolderId.SystemFolderId_Music:
+			case SystemFolderId.SystemFolderId_New_Music:
+				result = MediaType.Music;
+				break;
+			case SystemFolderId.SystemFolderId_SearchMovie:
+			case SystemFolderId.SystemFolderId_Movie:
+			case SystemFolderId.SystemFolderId_New_Movie:
+				result = MediaType.Video;
+				break;
+			case SystemFolderId.SystemFolderId_SearchImage:
+			case SystemFolderId.SystemFolderId_Image:
+			case SystemFolderId.SystemFolderId_New_Image:
+				result = MediaType.Image;
+				break;
+			case SystemFolderId.SystemFolderId_SearchDocument:
+			case SystemFolderId.SystemFolderId_Document:
+			case SystemFolderId.SystemFolderId_New_Document:
+				result = MediaType.Document;
+				break;
+			}
+			return result;
+		}
+
+		public bool canDeleteFiles(IList<CARespFile> fileList)
+		{
+			foreach (CARespFile current in fileList)
+			{
+				if (current.fileId <= 0L)
+				{
+					return false;
+				}
+			}
+			return fileList != null && fileList.Count > 0;
+		}
+
+		public bool canRenameFile(CARespFile file)
+		{
+			return file.fileId > 0L;
+		}
+
+		public bool canCutFiles(IList<CARespFile> fileList)
+		{
+			if (fileList == null)
+			{
+				return false;
+			}
+			foreach (CARespFile current in fileList)
+			{
+				if (current.fileId <= 0L)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public bool canShareFiles(IList<CARespFile> fileList)
+		{
+			foreach (CARespFile current in fileList)
+			{
+				if (!current.isFile)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public bool canCopyFiles(IList<CARespFile> fileList)
+		{
+			foreach (CARespFile current in fileList)
+			{
+				if (!current.isFile)
+				{
+					return false;
+				}
+			}
+			return fileList != null;
+		}
+
+		public bool canPasteFilesToFolder(long folderId, SystemFolderId systemFolderId)
+		{
+			return this._helper.copyCutSrcParentFolderId != folderId && this._helper.copyCutSystemFolderId == systemFolderId && this._helper.copyCutFileList != null && this._helper.copyCutFileList.Count > 0;
+		}
+
+		public IList<CARespFile> filterFileList(IList<CARespFile> fileList, MediaType mediaType)
+		{
+			return this._helper.filterFileList(fileList, mediaType);
+		}
+
+		private void setSearchTask(object task, long folderId)
+		{
+			Dictionary<string, long> dictionary = new Dictionary<string, long>();
+			dictionary.Add("folderId", folderId);
+			this.setSearchTask(task, dictionary);
+		}
+
+		private void setSearchTask(object task, Dictionary<string, long> userInfo)
+		{
+			this.dictSearchIndex.Add((long)task.GetHashCode(), userInfo);
+		}
+
+		public void OnListFilesResponse(object sender, long folderId, CARespListFiles listFiles, Exception error)
+		{
+			long hashCode = (long)sender.GetHashCode();
+			IDictionary<string, long> dictionary = this.dictSearchIndex[hashCode];
+			SystemFolderId systemFolderId = (SystemFolderId)dictionary["folderId"];
+			this.dictSearchIndex.Remove(hashCode);
+			if (error == null && this.OnFolderDidChangeNotification != null)
+			{
+				this.OnFolderDidChangeNotification(folderId, systemFolderId, listFiles.fileList);
+			}
+		}
+
+		public void OnCreateFolderResponse(object sender, string relativePath, CARespFile folder, long destParentFolderId, Exception error)
+		{
+			long hashCode = (long)sender.GetHashCode();
+			this.dictSearchIndex.Remove(hashCode);
+			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
+			if (error == null && this.OnAddFileNotification != null)
+			{
+				this.OnAddFileNotification(destParentFolderId, systemFolderId, folder);
+			}
+		}
+
+		public void OnRemoveFileResponse(object sender, long fileId, Exception error)
+		{
+			long hashCode = (long)sender.GetHashCode();
+			this.dictSearchIndex.Remove(hashCode);
+			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
+			long num = this._helper.fileParentIndex(fileId);
+			if (error == null && this.OnRemoveFileNotification != null)
+			{
+				this.OnRemoveFileNotification(fileId, num, systemFolderId);
+			}
+		}
+
+		public void OnMoveFileResponse(object sender, CARespFile file, long fileId, long destParentFolderId, Exception error)
+		{
+			long hashCode = (long)sender.GetHashCode();
+			this.dictSearchIndex.Remove(hashCode);
+			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
+			if (error == null)
+			{
+				if (this.OnRemoveFileNotification != null)
+				{
+					this.OnRemoveFileNotification(fileId, 0L, systemFolderId);
+				}
+				if (this.OnAddFileNotification != null)
+				{
+					this.OnAddFileNotification(destParentFolderId, systemFolderId, file);
+				}
+			}
+		}
+
+		public void OnRenameFileResponse(object sender, CARespFile file, long fileId, Exception error)
+		{
+			long hashCode = (long)sender.GetHashCode();
+			this.dictSearchIndex.Remove(hashCode);
+			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
+			if (error == null && this.OnRenameFileNotification != null)
+			{
+				this.OnRenameFileNotification(fileId, file, systemFolderId);
+			}
+		}
+	}
+}

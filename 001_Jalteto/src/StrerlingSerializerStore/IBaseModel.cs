@@ -1,0 +1,9 @@
+using Wintellect.Sterling;
+
+namespace StrerlingSerializerStore
+{
+    public interface IBaseModel
+    {
+        int Id { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Upload reply extended with a size value.
+ */
+using CommonLibrary.Data;
+
+//file request
+namespace CloudAPI_Task
+{
+    public class CARespUploadFileStatus : CARespUploadFile
+    {
+        public long size { get; set; }
+    }
+}
