@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Security.Cryptography;
 using Microsoft.Phone.Net.NetworkInformation;
 

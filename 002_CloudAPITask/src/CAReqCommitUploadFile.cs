@@ -2,7 +2,6 @@
  * Commit request carrying the same fields as the upload reply, including its derived commit
  * address.
  */
-using CommonLibrary.Data;
 
 //file request
 namespace CloudAPI_Task

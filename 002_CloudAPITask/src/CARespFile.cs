@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 
 
-using CommonLibrary.Data;
 
 //file request
 namespace CloudAPI_Task

@@ -6,7 +6,6 @@ using System;
 
 
 
-using CommonLibrary.Data;
 
 //file request
 namespace CloudAPI_Task

@@ -1,7 +1,6 @@
 /*
  * Upload reply extended with a size value.
  */
-using CommonLibrary.Data;
 
 //file request
 namespace CloudAPI_Task

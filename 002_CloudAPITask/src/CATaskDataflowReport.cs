@@ -8,8 +8,6 @@ using System.Text;
 
 using System.Xml.Linq;
 
-using CloudAPILibrary;
-using CommonLibrary.Data;
 
 namespace CloudAPI_Task
 {

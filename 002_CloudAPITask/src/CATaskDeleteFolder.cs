@@ -7,8 +7,6 @@ using System;
 
 using System.Xml.Linq;
 
-using CloudAPILibrary;
-using CommonLibrary.Data;
 
 namespace CloudAPI_Task
 {

@@ -1,7 +1,6 @@
 /*
  * Session keep-alive task: a signed GET to /keepUserSession.action with no reply handling.
  */
-using CloudAPILibrary;
 
 namespace CloudAPI_Task
 {

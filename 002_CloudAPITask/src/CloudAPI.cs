@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 using System.Threading;
 

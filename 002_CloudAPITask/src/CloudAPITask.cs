@@ -15,16 +15,9 @@ using System.Xml.Linq;
 
 
 using CommonLibrary.NetWork;
-using CommonLibrary.Utils;
-using CommonLibrary.Data;
-using CommonLibrary.Net;
-using CommonLibrary.Share;
-using CommonLibrary.Log;
-using CommonLibrary.NetWork.Security;
 
 using System.Windows;
 
-using CloudAPILibrary;
 
 namespace CloudAPI_Task
 {
@@ -307,7 +300,6 @@ namespace CloudAPI_Task
                 // data to copy.
                 webClient.OpenWriteCompleted += new OpenWriteCompletedEventHandler(webclient_OpenWriteCompleted);
                 webClient.OpenWriteAsync(new Uri(requestUri), "PUT", httpStreamBody);
-                webClient.WriteStreamClosed += new WriteStreamClosedEventHandler(webclient_WriteStreamClosed);
             }
             else
             {
@@ -474,8 +466,9 @@ namespace CloudAPI_Task
         /// Copies httpStreamBody from startOffset into the request stream in 4096-byte chunks,
         /// reporting progress and adding each chunk to APIUtil.uploadDataflow. Progress counts only
         /// the bytes sent in this request, so with startOffset 8192 the first call reports 4096.
-        /// Closing the request stream completes the upload and raises WriteStreamClosed. The source
-        /// stream is closed too, so the caller cannot reuse it.
+        /// Closing the request stream completes the upload. The PUT reply body is not read, so
+        /// responseCompleted gets an empty string and _dealWithResponse receives a null element plus
+        /// the error, if any. The source stream stays open, so a resumed upload can read it again.
         /// </summary>
         private void webclient_OpenWriteCompleted(object sender, OpenWriteCompletedEventArgs e)
         {
@@ -499,19 +492,16 @@ namespace CloudAPI_Task
 
                 APIUtil.uploadDataflow += readFileLength;
             }
-            requestStream.Close();
-            fileStream.Close();
-
-
-        }
-        /// <summary>
-        /// The PUT reply body is not read, so responseCompleted gets an empty string and
-        /// _dealWithResponse receives a null element plus the error, if any.
-        /// </summary>
-        private void webclient_WriteStreamClosed(object sender, WriteStreamClosedEventArgs e)
-        {
-            Exception error = e.Error;
-            responseCompleted(sender, error,string.Empty);
+            Exception error = null;
+            try
+            {
+                requestStream.Close();
+            }
+            catch (Exception closeError)
+            {
+                error = closeError;
+            }
+            responseCompleted(sender, error, string.Empty);
         }
 
     }

@@ -8,19 +8,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 
-using CommonLibrary.Utils;
-using CommonLibrary.Net;
 using CommonLibrary.NetWork;
-using CloudAPILibrary;
 
 namespace CloudAPI_Task
 {
-    /// <summary>
-    /// Selects the send path in the base task: an empty-body POST, a PUT through a write stream, or
-    /// a GET.
-    /// </summary>
-    public enum HttpRequestType { HttpRequestGet, HttpRequestPostString, HttpRequestPutWriteData}
-
     public abstract class ICloudAPITaskBehavior
     {
         public abstract string _getUrl();

@@ -317,7 +317,7 @@ namespace Delay
         {
             // The cache check, the load and the write all pass u.ToString() through this method,
             // so they find the same file only if it returns the same name for the same string.
-            string ParsePath = DataEncryptHelper.ExcuteDataEncrypt(url, null, DataEncryptType.MD5);
+            string ParsePath = DataEncryptHelper.ExcuteByteMD5Encrypt(System.Text.Encoding.UTF8.GetBytes(url));
             return  ParsePath;
         }
 

@@ -201,7 +201,7 @@ namespace Jalteto
                         //获取 File 类形 打开的界面
                         MediaType mt = FileSystemManager.CreateInstance().getFileMediaType(file);
                         // img
-                        if (MediaType.img == mt)
+                        if (MediaType.MediaType_Image == mt)
                         {
                             string imageUrl = string.Empty;
                             if (file.iconSmallUrl != "")
@@ -221,7 +221,7 @@ namespace Jalteto
                                 MessageBox.Show("服务器出现错误！");
                                 return;
                             }
-                            IList<CARespFile> fileList = FileSystemManager.CreateInstance().filterFileList(respFileList, MediaType.img);
+                            IList<CARespFile> fileList = FileSystemManager.CreateInstance().filterFileList(respFileList, MediaType.MediaType_Image);
                             int n = 0;
                             for (int i = 0; i < fileList.Count; i++)
                             {

@@ -51,7 +51,7 @@ namespace Jalteto
         public FileSystemHelper()
         {
             // Each new instance starts another load into the shared static table, so lookups made
-            // before the thread finishes return MEDIATYPE_UNKNOWN.
+            // before the thread finishes return MediaType_Other.
             System.Threading.Thread t = new System.Threading.Thread(loadMediaTypeOnThread);
             t.Start();
         }
@@ -63,7 +63,7 @@ namespace Jalteto
                 copyCutFileList.Clear();
             }
             // Only the constructor reloads this table, so until another instance is created every
-            // extension lookup returns MEDIATYPE_UNKNOWN.
+            // extension lookup returns MediaType_Other.
             _dictMediaType.Clear();
             if (g_dictFileParentIndex != null)
             {
@@ -79,7 +79,7 @@ namespace Jalteto
             // The type stored on the record wins; the extension is consulted only when the record
             // says unknown.
             MediaType fileMediaType = (MediaType)file.mediaType;
-            if (fileMediaType == MediaType.MEDIATYPE_UNKNOWN)
+            if (fileMediaType == MediaType.MediaType_Other)
             {
                 fileMediaType = getFileMediaTypeByName(file.fileName);
             }
@@ -93,7 +93,7 @@ namespace Jalteto
         }
         public MediaType getFileMediaTypeByName(string name)
         {
-            MediaType fileMediaType = MediaType.MEDIATYPE_UNKNOWN;
+            MediaType fileMediaType = MediaType.MediaType_Other;
             // Example: "Photo.JPG" gives ".JPG", which becomes "jpg" before the lookup; a name
             // with no extension returns unknown without touching the table.
             string fileExt = System.IO.Path.GetExtension(name);
@@ -112,11 +112,11 @@ namespace Jalteto
                         // The table value is parsed as a 16-bit number; a non-numeric value makes
                         // Convert.ToInt16 throw here.
                         fileMediaType = (MediaType)System.Convert.ToInt16(filetype);
-                        // Numbers above MEDIATYPE_DOCUMENT are reported as unknown, so callers
+                        // Numbers above MediaType_Document are reported as unknown, so callers
                         // only see values up to that member.
-                        if (fileMediaType > MediaType.MEDIATYPE_DOCUMENT)
+                        if (fileMediaType > MediaType.MediaType_Document)
                         {
-                            fileMediaType = MediaType.MEDIATYPE_UNKNOWN;
+                            fileMediaType = MediaType.MediaType_Other;
                         }
                     }
                 }

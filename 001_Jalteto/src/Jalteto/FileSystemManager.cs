@@ -9,10 +9,8 @@ namespace Jalteto
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Media.Imaging;
-	using System.Windows.Shapes;
 	using Utility.IsolatedHelper;
 	using CloudAPI_Task;
-	using Microsoft.Phone.Controls;
 	using Utility;
 	using CommonLibrary.UtilitiesClass;
 
@@ -74,11 +72,11 @@ namespace Jalteto
 		{
 			CAReqListFile cAReqListFile = new CAReqListFile();
 			cAReqListFile.folderId = folderId;
-			cAReqListFile.recursive = RecursiveFlag.NotRecursive;
-			cAReqListFile.fileType = FileType.FileAndFolder;
-			cAReqListFile.iconOption = IconOption.LargeIcon;
-			cAReqListFile.mediaType = MediaType.All;
-			cAReqListFile.mediaAttr = GetMediaAttr.NotGet;
+			cAReqListFile.recursive = RecursiveFlag.Recursive_NO;
+			cAReqListFile.fileType = FileType.FileType_All;
+			cAReqListFile.iconOption = IconOption.IconOption_Large;
+			cAReqListFile.mediaType = MediaType.MediaType_All;
+			cAReqListFile.mediaAttr = GetMediaAttr.GetMediaAttr_NO;
 			cAReqListFile.pageNum = 1;
 			cAReqListFile.pageSize = 5000;
 			CATaskListFiles cATaskListFiles = (CATaskListFiles)CloudAPI.CreateInstance().listFiles(cAReqListFile);
@@ -97,11 +95,11 @@ namespace Jalteto
 		{
 			CAReqListFile cAReqListFile = new CAReqListFile();
 			cAReqListFile.folderId = folderId;
-			cAReqListFile.recursive = (((int)systemFolderId < -10000) ? RecursiveFlag.Recursive : RecursiveFlag.NotRecursive);
-			cAReqListFile.fileType = FileType.FileOnly;
-			cAReqListFile.iconOption = IconOption.SmallAndLargeIcon;
+			cAReqListFile.recursive = (((int)systemFolderId < -10000) ? RecursiveFlag.Recursive_YES : RecursiveFlag.Recursive_NO);
+			cAReqListFile.fileType = FileType.FileType_File;
+			cAReqListFile.iconOption = IconOption.IconOption_Small | IconOption.IconOption_Large;
 			cAReqListFile.mediaType = mediaType;
-			cAReqListFile.mediaAttr = GetMediaAttr.Get;
+			cAReqListFile.mediaAttr = GetMediaAttr.GetMediaAttr_YES;
 			cAReqListFile.pageNum = pageNum;
 			cAReqListFile.pageSize = pageSize;
 			return CloudAPI.CreateInstance().listMediaFiles(cAReqListFile);
@@ -287,19 +285,19 @@ namespace Jalteto
 					MediaType mediaType = this.getFileMediaType(file);
 					switch (mediaType)
 					{
-					case MediaType.Image:
+					case MediaType.MediaType_Image:
 						result = "../Resource/image/icon/icon_image.png";
 						break;
-					case MediaType.Music:
+					case MediaType.MediaType_Music:
 						result = "../Resource/image/icon/icon_music.png";
 						break;
-					case MediaType.Video:
+					case MediaType.MediaType_Video:
 						result = "../Resource/image/icon/icon_video.png";
 						break;
-					case MediaType.Document:
+					case MediaType.MediaType_Document:
 						result = "../Resource/image/icon/icon_document.png";
 						break;
-					case MediaType.WebPage:
+					case MediaType.MediaType_WebPage:
 						result = "../Resource/image/icon/icon_webpage.png";
 						break;
 					default:
@@ -314,16 +312,16 @@ namespace Jalteto
 				MediaType mediaType2 = this.getMediaTypeWithSystemFolder(systemFolderId2);
 				switch (mediaType2)
 				{
-				case MediaType.Image:
+				case MediaType.MediaType_Image:
 					result = "../Resource/image/icon/icon_folder_image.png";
 					break;
-				case MediaType.Music:
+				case MediaType.MediaType_Music:
 					result = "../Resource/image/icon/icon_folder_music.png";
 					break;
-				case MediaType.Video:
+				case MediaType.MediaType_Video:
 					result = "../Resource/image/icon/icon_folder_video.png";
 					break;
-				case MediaType.Document:
+				case MediaType.MediaType_Document:
 					result = "../Resource/image/icon/icon_folder_document.png";
 					break;
 				default:
@@ -348,28 +346,28 @@ namespace Jalteto
 
 		public MediaType getMediaTypeWithSystemFolder(SystemFolderId systemFolderId)
 		{
-			MediaType result = MediaType.All;
+			MediaType result = MediaType.MediaType_All;
 			switch (systemFolderId)
 			{
 			case SystemFolderId.SystemFolderId_SearchMusic:
 			case SystemFolderId.SystemFolderId_Music:
 			case SystemFolderId.SystemFolderId_New_Music:
-				result = MediaType.Music;
+				result = MediaType.MediaType_Music;
 				break;
 			case SystemFolderId.SystemFolderId_SearchMovie:
 			case SystemFolderId.SystemFolderId_Movie:
 			case SystemFolderId.SystemFolderId_New_Movie:
-				result = MediaType.Video;
+				result = MediaType.MediaType_Video;
 				break;
 			case SystemFolderId.SystemFolderId_SearchImage:
 			case SystemFolderId.SystemFolderId_Image:
 			case SystemFolderId.SystemFolderId_New_Image:
-				result = MediaType.Image;
+				result = MediaType.MediaType_Image;
 				break;
 			case SystemFolderId.SystemFolderId_SearchDocument:
 			case SystemFolderId.SystemFolderId_Document:
 			case SystemFolderId.SystemFolderId_New_Document:
-				result = MediaType.Document;
+				result = MediaType.MediaType_Document;
 				break;
 			}
 			return result;

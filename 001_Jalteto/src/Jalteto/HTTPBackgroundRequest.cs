@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Microsoft.Phone.BackgroundTransfer;
-using Microsoft.Phone.Shell;
 using CloudAPI_Task;
 
 namespace Jalteto

@@ -12,7 +12,6 @@ using Microsoft.Phone.Controls;
 using CloudAPI_Task;
 using System.Collections.Generic;
 using System.Linq;
-using Jalteto.Resources;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Windows.Input;
@@ -47,7 +46,7 @@ namespace Jalteto
                 return;
             }
             CATaskListMediaFiles folderTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles(-11,
-                MediaType.MEDIATYPE_IMAGE, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
+                MediaType.MediaType_Image, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
             // The handler is attached before RequestHttp so the response can't arrive unobserved.
             folderTask.OnMediaListFilesResponse += OnMediaListFilesResponse;
             folderTask.RequestHttp();

@@ -20,7 +20,6 @@ using Microsoft.Phone.Shell;
 using Microsoft.Devices;
 using TombstoneHelper;
 
-using CloudControll.DataTypes;
 using System.ComponentModel;
 using System.Windows.Threading;
 using CloudAPI_Task;

@@ -21,7 +21,7 @@ namespace Jalteto
 
 
         public long currentFolderId = 0;
-        public SystemFolderId currentSFolderId = SystemFolderId.SystemFolderId_AllFile;
+        public SystemFolderId currentSFolderId = SystemFolderId.SystemFolderId_Files;
 
 
         private bool isNavTo = false;
@@ -48,7 +48,7 @@ namespace Jalteto
             if (alreadyViewLoaded)
             { return; }
 
-            CATaskListMediaFiles tempTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles(-11, MediaType.eMusicType, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
+            CATaskListMediaFiles tempTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles(-11, MediaType.MediaType_Music, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
             tempTask.OnMediaListFilesResponse += OnMediaListFilesResponse;
             tempTask.RequestHttp();
 

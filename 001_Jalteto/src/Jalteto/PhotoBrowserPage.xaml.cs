@@ -10,10 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
-using CustomController;
 using CloudAPI_Task;
-using Tools;
-using CommonLibrary.FileCommon;
 
 namespace Jalteto
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AudioPlaybackAgent;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using CloudAPI_Task;

@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
-using System.Windows.Resources;
 using System.IO.IsolatedStorage;
 using System.Xml.Serialization;
 namespace Jalteto

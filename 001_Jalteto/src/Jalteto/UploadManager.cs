@@ -18,7 +18,6 @@ using Microsoft.Xna.Framework;
 using CloudAPI_Task;
 using Utility;
 using LateStart;
-using LateStart.LateStartBase;
 
 
 namespace Jalteto

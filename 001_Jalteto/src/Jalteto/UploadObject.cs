@@ -1,11 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.IO;
 using System.Runtime.Serialization;
 using CloudAPI_Task;
+using LateStart;
 using Microsoft.Phone.Tasks;
 
 

@@ -16,8 +16,10 @@ using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.Media;
 using System.Xml.Serialization;
 using Utility.SerializationHelper;
+using Utility.IsolatedHelper;
 using System.Xml.Linq;
 using CloudAPI_Task;
+using LateStart;
 
 namespace Jalteto
 {

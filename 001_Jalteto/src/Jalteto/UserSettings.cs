@@ -37,7 +37,7 @@ namespace Jalteto
             // settings switch with the logged-in user.
             String rootPath = string.Format(@"\{0}", userId);
 
-            Utility.SerializationHelper.IsoFileHelper.DirectoryExists(rootPath);
+            Utility.IsolatedHelper.IsoFileHelper.DirectoryExists(rootPath);
 
             var s = Path.Combine(rootPath, "UserSettings.xml");
 
@@ -62,7 +62,7 @@ namespace Jalteto
             String rootPath = string.Format(@"\{0}", userId);
             var s = Path.Combine(rootPath, "UserSettings.xml");
            
-            Utility.SerializationHelper.IsoFileHelper.DirectoryExists(s);
+            Utility.IsolatedHelper.IsoFileHelper.DirectoryExists(rootPath);
 
             IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication();
 

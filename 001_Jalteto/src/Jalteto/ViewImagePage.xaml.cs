@@ -23,6 +23,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using Microsoft.Xna.Framework.Media;
 using TombstoneHelper;
+using LateStart;
 
 namespace Jalteto
 {

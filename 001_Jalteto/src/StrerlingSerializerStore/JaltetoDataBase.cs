@@ -6,9 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using Wintellect.Sterling.Database;
 using CloudAPI_Task;
 

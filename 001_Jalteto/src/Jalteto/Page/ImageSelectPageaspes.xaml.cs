@@ -19,7 +19,6 @@ using FTControl.OverlayButton;
 using System.Threading;
 
 using LateStart;
-using LateStart.LateStartBase;
 
 namespace Jalteto.Page
 {

@@ -15,7 +15,6 @@ using Microsoft.Phone.Tasks;
 
 using Utility;
 using LateStart;
-using LateStart.LateStartBase;
 
 using CloudAPI_Task;
 using Jalteto.Page;
