@@ -205,9 +205,13 @@ namespace CloudAPI_Task
             return resultStr;
         }
 
+        /// <summary>
+        /// 服务器地址: the CLOUD_API_URL setting when it is set (a server on this machine), else the
+        /// service's own address.
+        /// </summary>
         public static String getAPIServerUrl()
         {
-            return "http://api.cloud.example";
+            return Environment.GetEnvironmentVariable("CLOUD_API_URL") ?? "http://api.cloud.example";
         }
 
         /// <summary>

@@ -36,9 +36,26 @@ namespace CloudAPI_Task
             return "POST";
         }
 
+        /// <summary>
+        /// Hands the copy on to the listener; the entry is null when the copy failed.
+        /// </summary>
         public override void _dealWithResponse(XElement element, Exception error)
         {
+            CARespFile file = null;
+            if (element != null && error == null)
+            {
+                file = new CARespFile();
+                file.fileId = ElementHelper.getChildNodeInt64Value(element, "id");
+                file.fileName = ElementHelper.getChildNodeValue(element, "name");
+                file.createDate = ElementHelper.getChildNodeDateValue(element, "createDate");
+                file.md5 = ElementHelper.getChildNodeValue(element, "md5");
+                file.fileSize = ElementHelper.getChildNodeInt64Value(element, "size");
+                file.rev = ElementHelper.getChildNodeInt64Value(element, "rev");
+            }
 
+            long fileId = Convert.ToInt64(paramDictonary[CloudAPIKeys.KEY_FILEID]);
+            long destParentFolderId = Int64.Parse(paramDictonary[CloudAPIKeys.KEY_DESTPARENTFOLDERID]);
+            if (OnCopyFileResponse != null) OnCopyFileResponse(file, fileId, destParentFolderId);
         }
     }
 }

@@ -15,7 +15,6 @@ namespace CloudAPI_Task
         public override String _getRequestURI()
         {
             string requestUrl = "/getUserInfo.action";
-            requestUrl = requestUrl + "?r=" + Guid.NewGuid().ToString();
             return requestUrl;
         }
 

@@ -10,7 +10,8 @@ namespace CloudAPI_Task
         #region public override
         public override string _getUrl()
         {
-            return "http://upload.cloud.example/uploadSmallFile.action";
+            string server = Environment.GetEnvironmentVariable("CLOUD_API_URL") ?? "http://upload.cloud.example";
+            return server + "/uploadSmallFile.action";
         }
 
         public override string _getRequestURI()

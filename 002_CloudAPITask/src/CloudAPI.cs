@@ -94,7 +94,7 @@ namespace CloudAPI_Task
 
          private CloudAPI()
         {
-
+            CloudAPIError.initDescription();
         }
 
         private static volatile CloudAPI _instance = null;

@@ -501,7 +501,8 @@ namespace CloudAPI_Task
             {
                 error = closeError;
             }
-            responseCompleted(sender, error, string.Empty);
+            // Closing the stream already disposed the reply, so there are no headers to read.
+            responseCompleted(null, error, string.Empty);
         }
 
     }
