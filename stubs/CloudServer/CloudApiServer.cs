@@ -81,7 +81,8 @@ namespace CloudServer
         private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         private readonly Dictionary<long, UploadSession> uploads = new Dictionary<long, UploadSession>();
         private readonly long keepAlive;
-        private long nextUploadId = 1;
+        // The app takes upload id 1 for an upload that has no session yet.
+        private long nextUploadId = 10001;
         private WebApplication app;
 
         /// <param name="accounts">Login names (with their mail domain) and passwords.</param>
