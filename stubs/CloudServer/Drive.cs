@@ -1,7 +1,7 @@
 /*
  * One user's drive in the stand-in cloud server: a tree of folders and files kept in memory. The
- * root (0) holds the system folders the app asks for by id: the files root (-11) and the new-photos
- * folder (-12). Every change takes the next revision number.
+ * root (0) holds the files root (-11), which holds the new-photos folder (-12): the system folders
+ * the app asks for by id. Every change takes the next revision number.
  */
 using System;
 using System.Collections.Generic;
@@ -40,7 +40,7 @@ namespace CloudServer
         {
             Nodes[Root] = new Node { Id = Root, ParentId = Root, Name = "", IsFolder = true, CreateDate = DateTime.Now };
             Add(new Node { Id = FilesRoot, ParentId = Root, Name = "Files", IsFolder = true });
-            Add(new Node { Id = NewPhotos, ParentId = Root, Name = "New Photos", IsFolder = true });
+            Add(new Node { Id = NewPhotos, ParentId = FilesRoot, Name = "New Photos", IsFolder = true });
         }
 
         public long StoredBytes
