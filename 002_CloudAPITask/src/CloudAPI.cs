@@ -343,9 +343,11 @@ namespace CloudAPI_Task
             paramDict.Add("Edrive-UploadFileRange", range);
             paramDict.Add("inputStream", "");
             paramDict.Add("fileUploadUrl", uploadFileData.fileUploadUrl);
-            CloudAPITask task = (CloudAPITask)getTask(TaskType.CATaskUploadFileData, paramDict);
+            // The data goes to the task before the task starts, which sends it.
+            CloudAPITask task = CloudAPITaskFactory.getCloudAPITask(TaskType.CATaskUploadFileData, paramDict);
             task.httpStreamBody = uploadFileData.inputStream;
             task.startOffset = uploadFileData.startOffset;
+            addTask(task);
             return task;
         }
 

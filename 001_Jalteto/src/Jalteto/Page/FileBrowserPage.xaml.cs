@@ -450,6 +450,7 @@ namespace Jalteto
             applicationBarIconButtonAdd = new ApplicationBarIconButton(new Uri("/Resource/image/appbar/appbar.add.png", UriKind.Relative));
             applicationBarIconButtonAdd.Text = "上传";
             applicationBarIconButtonAdd.Click += new EventHandler(applicationBarIconButtonAdd_Click);
+            applicationBarChoose.Buttons.Add(applicationBarIconButtonAdd);
             // 管理
             applicationBarIconButtonChoose = new ApplicationBarIconButton(new Uri("/Resource/image/appbar/appbar.edit.png", UriKind.Relative));
             applicationBarIconButtonChoose.Text = "编辑";
@@ -458,6 +459,7 @@ namespace Jalteto
             // 返回首页
             ApplicationBarMenuItem item = new ApplicationBarMenuItem("返回首页");
             item.Click += new EventHandler(applicationBarMenuItem_BackHome);
+            applicationBarChoose.MenuItems.Add(item);
 
             applicationBarChoose.IsMenuEnabled = true;
             applicationBarChoose.IsVisible = true;
