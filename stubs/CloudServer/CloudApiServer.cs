@@ -16,6 +16,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using CloudAPI_Task;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -26,29 +27,14 @@ using Microsoft.Extensions.Logging;
 
 namespace CloudServer
 {
-    public enum ErrorCode
-    {
-        APIErrorFileAlreadyExists = 1000,
-        APIErrorFileNotFound = 1001,
-        APIErrorFileTooLarge = 1002,
-        APIErrorInvalidArgument = 2001,
-        APIErrorInvalidPassword = 2002,
-        APIErrorInvalidSessionKey = 2003,
-        APIErrorInvalidSignature = 2004,
-        APIErrorNoSuchUser = 2005,
-        APIErrorParentNotFolder = 2006,
-        APIErrorUploadFileVerifyFailed = 2007,
-        APIErrorUploadFileNotFound = 2008
-    }
-
     public class ApiError : Exception
     {
-        public ApiError(ErrorCode code) : base(code.ToString())
+        public ApiError(CloudAPIErrorDefine code) : base(code.ToString())
         {
             Code = code;
         }
 
-        public ErrorCode Code { get; private set; }
+        public CloudAPIErrorDefine Code { get; private set; }
     }
 
     public class CloudApiServer : IDisposable
@@ -226,7 +212,7 @@ namespace CloudServer
                     drive.DownloadDataflow += Number(request, "downloadDataflow");
                     return Success();
             }
-            throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+            throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
         }
 
         private static XElement Success()
@@ -244,7 +230,7 @@ namespace CloudServer
             long value;
             if (!long.TryParse(Text(request, name), out value))
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
             }
             return value;
         }
@@ -260,11 +246,11 @@ namespace CloudServer
             string password;
             if (!accounts.TryGetValue(loginName, out password))
             {
-                throw new ApiError(ErrorCode.APIErrorNoSuchUser);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorNoSuchUser);
             }
             if (password != Text(request, "password"))
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidPassword);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidPassword);
             }
             string key = Guid.NewGuid().ToString("N");
             Session session = new Session { LoginName = accounts.Keys.First(k => string.Equals(k, loginName, StringComparison.OrdinalIgnoreCase)), Secret = Guid.NewGuid().ToString("N"), LastSeen = DateTime.UtcNow };
@@ -283,14 +269,14 @@ namespace CloudServer
                 if (string.IsNullOrEmpty(key) || !sessions.TryGetValue(key, out session)
                     || (DateTime.UtcNow - session.LastSeen).TotalSeconds > keepAlive)
                 {
-                    throw new ApiError(ErrorCode.APIErrorInvalidSessionKey);
+                    throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidSessionKey);
                 }
                 string signed = string.Format("SessionKey={0}&Operate={1}&RequestURI={2}&Date={3}",
                     key, request.Method, request.Path.Value, request.Headers["Date"]);
                 string signature = Convert.ToHexString(HMACSHA1.HashData(Encoding.UTF8.GetBytes(session.Secret), Encoding.UTF8.GetBytes(signed)));
                 if (!string.Equals(signature, request.Headers["Signature"], StringComparison.OrdinalIgnoreCase))
                 {
-                    throw new ApiError(ErrorCode.APIErrorInvalidSignature);
+                    throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidSignature);
                 }
                 session.LastSeen = DateTime.UtcNow;
                 return session;
@@ -351,11 +337,11 @@ namespace CloudServer
             Node folder;
             if (!drive.Nodes.TryGetValue(folderId, out folder))
             {
-                throw new ApiError(ErrorCode.APIErrorFileNotFound);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorFileNotFound);
             }
             if (!folder.IsFolder)
             {
-                throw new ApiError(ErrorCode.APIErrorParentNotFolder);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorParentNotFolder);
             }
             return folder;
         }
@@ -368,7 +354,7 @@ namespace CloudServer
             Node node;
             if (id <= 0 || !drive.Nodes.TryGetValue(id, out node) || node.IsFolder != folder)
             {
-                throw new ApiError(ErrorCode.APIErrorFileNotFound);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorFileNotFound);
             }
             return node;
         }
@@ -377,12 +363,12 @@ namespace CloudServer
         {
             if (string.IsNullOrEmpty(name))
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
             }
             Node taken = drive.Child(folderId, name);
             if (taken != null && taken != except)
             {
-                throw new ApiError(ErrorCode.APIErrorFileAlreadyExists);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorFileAlreadyExists);
             }
         }
 
@@ -418,14 +404,14 @@ namespace CloudServer
                 .Where(name => name.Length > 0);
             if (!names.Any())
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
             }
             foreach (string name in names)
             {
                 Node child = drive.Child(folder.Id, name);
                 if (child != null && !child.IsFolder)
                 {
-                    throw new ApiError(ErrorCode.APIErrorFileAlreadyExists);
+                    throw new ApiError(CloudAPIErrorDefine.APIErrorFileAlreadyExists);
                 }
                 folder = child ?? drive.NewFolder(folder.Id, name);
             }
@@ -437,7 +423,7 @@ namespace CloudServer
             UploadSession upload;
             if (!uploads.TryGetValue(uploadFileId, out upload) || upload.Owner != session.LoginName)
             {
-                throw new ApiError(ErrorCode.APIErrorUploadFileNotFound);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorUploadFileNotFound);
             }
             return upload;
         }
@@ -467,11 +453,11 @@ namespace CloudServer
             CheckFreeName(drive, upload.ParentId, upload.FileName, null);
             if (upload.Size < 0 || upload.Md5.Length == 0)
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
             }
             if (upload.Size > MaxFilesize)
             {
-                throw new ApiError(ErrorCode.APIErrorFileTooLarge);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorFileTooLarge);
             }
             upload.ExistingData = drives.Values.SelectMany(d => d.Nodes.Values)
                 .Where(n => !n.IsFolder && n.Md5 == upload.Md5).Select(n => n.Data).FirstOrDefault();
@@ -494,7 +480,7 @@ namespace CloudServer
                 if (range == null || !range.StartsWith("bytes=") || !range.EndsWith("-")
                     || !long.TryParse(range.Substring(6, range.Length - 7), out offset) || offset > upload.Received.Length)
                 {
-                    throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                    throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
                 }
                 upload.Received.SetLength(offset);
             }
@@ -524,7 +510,7 @@ namespace CloudServer
             byte[] data = upload.ExistingData ?? upload.Received.ToArray();
             if (data.Length != upload.Size || Md5(data) != upload.Md5)
             {
-                throw new ApiError(ErrorCode.APIErrorUploadFileVerifyFailed);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorUploadFileVerifyFailed);
             }
             Folder(drive, upload.ParentId);
             CheckFreeName(drive, upload.ParentId, upload.FileName, null);
@@ -550,11 +536,11 @@ namespace CloudServer
                 CheckFreeName(drive, parentId, name, null);
                 if (data.Length > MaxFilesize)
                 {
-                    throw new ApiError(ErrorCode.APIErrorFileTooLarge);
+                    throw new ApiError(CloudAPIErrorDefine.APIErrorFileTooLarge);
                 }
                 if (!string.Equals(Md5(data), request.Headers["Edrive-FileMD5"], StringComparison.OrdinalIgnoreCase))
                 {
-                    throw new ApiError(ErrorCode.APIErrorUploadFileVerifyFailed);
+                    throw new ApiError(CloudAPIErrorDefine.APIErrorUploadFileVerifyFailed);
                 }
                 return NodeXml(request, drive.NewFile(parentId, name, data, Md5(data)), 0, false);
             }
@@ -573,7 +559,7 @@ namespace CloudServer
             Node destination = Folder(drive, Number(request, "destParentFolderId"));
             if (node.IsFolder && drive.IsInside(destination.Id, node.Id))
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
             }
             name = name.Length > 0 ? name : node.Name;
             CheckFreeName(drive, destination.Id, name, node);
@@ -600,7 +586,7 @@ namespace CloudServer
                 .Split('|').Where(r => r.Length > 0).ToList();
             if (recipients.Count == 0)
             {
-                throw new ApiError(ErrorCode.APIErrorInvalidArgument);
+                throw new ApiError(CloudAPIErrorDefine.APIErrorInvalidArgument);
             }
             drive.Shares.AddRange(recipients.Select(r => file.Name + " -> " + r));
             return Success();
