@@ -68,6 +68,20 @@ namespace Jalteto.Tests
             Assert.False(new SettingData().isAutoLogin);
         }
 
+        /// <summary>
+        /// Waits until the stored counters are the ones given, read on the UI thread that writes them.
+        /// </summary>
+        private static void WaitForStored(string upload, string download)
+        {
+            Func<(string, string)> stored = () => TestCloud.Call<(string, string)>(reply => reply((
+                IsoFileHelper.GetIsolateStorageByStr("uploadDataflow"), IsoFileHelper.GetIsolateStorageByStr("downloadDataflow"))));
+            for (int i = 0; i < 200 && stored() != (upload, download); i++)
+            {
+                Thread.Sleep(25);
+            }
+            Assert.Equal((upload, download), stored());
+        }
+
         [Fact]
         public void DataflowIsStoredEveryPeriodAndReportedAtSignIn()
         {
@@ -75,22 +89,14 @@ namespace Jalteto.Tests
             APIUtil.uploadDataflow = 4321;
             APIUtil.downloadDataflow = 765;
             TestCloud.Run(() => user.StartReport(0.1));
-            for (int i = 0; i < 200 && IsoFileHelper.GetIsolateStorageByStr("uploadDataflow") != "4321"; i++)
-            {
-                Thread.Sleep(25);
-            }
+            WaitForStored("4321", "765");
             TestCloud.Run(() => user.CancelReport());
-            Assert.Equal("765", IsoFileHelper.GetIsolateStorageByStr("downloadDataflow"));
 
             long reported = TestCloud.Drive.UploadDataflow;
             TestCloud.Run(() => user.UpLoadStatisticsReport());
-            for (int i = 0; i < 200 && IsoFileHelper.GetIsolateStorageByStr("uploadDataflow") != "0"; i++)
-            {
-                Thread.Sleep(25);
-            }
+            WaitForStored("0", "0");
 
             Assert.Equal(reported + 4321, TestCloud.Drive.UploadDataflow);
-            Assert.Equal("0", IsoFileHelper.GetIsolateStorageByStr("downloadDataflow"));
         }
 
         [Fact]
