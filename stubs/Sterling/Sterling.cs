@@ -24,7 +24,6 @@ namespace Wintellect.Sterling
 
     public interface ISterlingDatabaseInstance
     {
-        string Name { get; }
         object Save<T>(T instance) where T : class, new();
         T Load<T>(object key) where T : class, new();
         void Delete<T>(T instance) where T : class;
@@ -32,10 +31,9 @@ namespace Wintellect.Sterling
         void Flush();
     }
 
-    public class SterlingEngine : IDisposable, ISterlingDatabase
+    public class SterlingEngine : ISterlingDatabase
     {
         private readonly List<BaseSerializer> serializers = new List<BaseSerializer>();
-        private readonly List<BaseDatabaseInstance> databases = new List<BaseDatabaseInstance>();
         private bool activated;
 
         public ISterlingDatabase SterlingDatabase
@@ -61,14 +59,7 @@ namespace Wintellect.Sterling
             }
             T database = new T();
             database.Register(new RecordSerializer(serializers));
-            databases.Add(database);
             return database;
-        }
-
-        public void Dispose()
-        {
-            databases.Clear();
-            activated = false;
         }
     }
 }
