@@ -96,7 +96,7 @@ namespace Jalteto.Tests
         }
 
         [Fact]
-        public void ACameraPhotoIsUploadedToThePhotoFolderInTheBackground()
+        public void CameraAndLibraryPhotosAreUploadedToThePhotoFolderInTheBackground()
         {
             TestCloud.Run(() => photos.createPhotoFolder());
             WaitFor(() => photos.parentFolderId > 0);
@@ -119,6 +119,13 @@ namespace Jalteto.Tests
             {
                 Assert.False(store.FileExists(photo.saveFilePath));
             }
+
+            // The file browser's pick from the library: one picture at a time.
+            (bool first, bool second) = TestCloud.Call<(bool, bool)>(reply => reply((
+                PickImageUpload.CreateInstance().takeMediaFromPhotoLibrary(), PickImageUpload.CreateInstance().takeMediaFromPhotoLibrary())));
+            Assert.Equal((true, false), (first, second));
+            WaitFor(() => finished.Count == 2);
+            Assert.Equal(2, TestCloud.Drive.Children(photoFolder.Id).Count(n => n.Data.SequenceEqual(File.ReadAllBytes(photoFile))));
         }
 
         [Fact]
