@@ -538,11 +538,12 @@ namespace CloudServer
                 {
                     throw new ApiError(CloudAPIErrorDefine.APIErrorFileTooLarge);
                 }
-                if (!string.Equals(Md5(data), request.Headers["Edrive-FileMD5"], StringComparison.OrdinalIgnoreCase))
+                string md5 = Md5(data);
+                if (!string.Equals(md5, request.Headers["Edrive-FileMD5"], StringComparison.OrdinalIgnoreCase))
                 {
                     throw new ApiError(CloudAPIErrorDefine.APIErrorUploadFileVerifyFailed);
                 }
-                return NodeXml(request, drive.NewFile(parentId, name, data, Md5(data)), 0, false);
+                return NodeXml(request, drive.NewFile(parentId, name, data, md5), 0, false);
             }
         }
 
