@@ -73,8 +73,14 @@ namespace CloudAPI_Task
             }
             else
             {
-                Deployment.Current.Dispatcher.BeginInvoke(new ProgressChangedDelegate(OnUploadFileProgressChanged), this, size);
+                Deployment.Current.Dispatcher.BeginInvoke(new ProgressChangedDelegate(onMainThreadUploadFileProgress), this, size);
             }
+        }
+
+        // Reads the handler on the dispatcher thread, where the caller attaches it.
+        void onMainThreadUploadFileProgress(object sender, Int64 size)
+        {
+            OnUploadFileProgressChanged(sender, size);
         }
 
 

@@ -37,7 +37,7 @@ namespace CloudAPI_Task
 
         /// <summary>
         /// Source data for PUT uploads; it travels as the user state of OpenWriteAsync and is read
-        /// and closed in webclient_OpenWriteCompleted.
+        /// in webclient_OpenWriteCompleted, which leaves it open.
         /// </summary>
         public Stream httpStreamBody { get; set; }
 

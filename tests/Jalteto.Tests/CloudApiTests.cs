@@ -187,6 +187,8 @@ namespace Jalteto.Tests
                         uploadFileId = upload.uploadFileId, startOffset = offset, contentLength = stream.Length - offset,
                         inputStream = stream, fileUploadUrl = upload.fileUploadUrl
                     });
+                    // The caller attaches its handlers late, as UploadObject does, after the data has gone.
+                    Thread.Sleep(300);
                     task.OnUploadFileProgressChanged += (sender, size) => progress = size;
                     task.OnUploadFileDataResponse += r => reply(r);
                 });
