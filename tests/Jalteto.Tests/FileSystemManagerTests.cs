@@ -63,22 +63,22 @@ namespace Jalteto.Tests
                 Thread.Sleep(10);
             }
             TestCloud.Drive.NewFolder(folder.Id, "Album");
-            NewFile(folder.Id, "beach.jpg");
+            NewFile(folder.Id, "Beach.JPG");
             NewFile(folder.Id, "data.xyz");
 
             IList<CARespFile> files = Browse(folder.Id);
             FileBrowserViewModel viewModel = new FileBrowserViewModel();
             viewModel.LoadData(files);
 
-            Assert.Equal(new[] { "Album", "beach.jpg", "data.xyz" }, viewModel.FileBrowserModels.Select(m => m.FileName));
+            Assert.Equal(new[] { "Album", "Beach.JPG", "data.xyz" }, viewModel.FileBrowserModels.Select(m => m.FileName));
             Assert.Equal(new[] { "../Resource/image/icon/icon_folder.png", "../Resource/image/icon/icon_jpg.png", "../Resource/image/icon/icon_other.png" },
                 viewModel.FileBrowserModels.Select(m => m.FileIcon));
             Assert.Equal(files[1].createDate.ToString(), viewModel.FileBrowserModels[1].CreateDate);
             // The viewer gets the images only.
-            Assert.Equal(new[] { "beach.jpg" }, manager.filterFileList(files, MediaType.MediaType_Image).Select(f => f.fileName));
+            Assert.Equal(new[] { "Beach.JPG" }, manager.filterFileList(files, MediaType.MediaType_Image).Select(f => f.fileName));
 
             viewModel.Remove(files[0]);
-            Assert.Equal(new[] { "beach.jpg", "data.xyz" }, viewModel.FileBrowserModels.Select(m => m.FileName));
+            Assert.Equal(new[] { "Beach.JPG", "data.xyz" }, viewModel.FileBrowserModels.Select(m => m.FileName));
         }
 
         [Fact]

@@ -18,12 +18,11 @@ namespace Jalteto.Tests
         private static readonly UploadManager uploads = UploadManager.CreateInstance();
         private readonly List<(object, UploadState)> states = new List<(object, UploadState)>();
         private readonly List<double> progress = new List<double>();
-        private readonly byte[] photo = new byte[100000];
+        private readonly byte[] photo = Photo();
 
         public ResumableUploadTests()
         {
             UserManagerTests.PageSignIn("alice", TestCloud.Password);
-            new Random().NextBytes(photo);
             TestCloud.Run(() => uploads.OnUploadProgressChanged = (task, value) => progress.Add(value));
         }
 
@@ -36,17 +35,25 @@ namespace Jalteto.Tests
             });
         }
 
+        private static byte[] Photo()
+        {
+            byte[] data = new byte[100000];
+            new Random().NextBytes(data);
+            return data;
+        }
+
         /// <summary>
-        /// Runs the action on the UI thread and waits until an upload reports the state.
+        /// Runs the action on the UI thread and waits until uploads have reported the state that
+        /// many times.
         /// </summary>
-        private void Until(UploadState state, Action action)
+        private void Until(UploadState state, Action action, int times = 1)
         {
             TestCloud.Call<bool>(reply =>
             {
                 uploads.OnUploadFileStateChanged = (task, changed) =>
                 {
                     states.Add((task, changed));
-                    if (changed == state)
+                    if (changed == state && --times == 0)
                     {
                         reply(true);
                     }
@@ -55,11 +62,15 @@ namespace Jalteto.Tests
             });
         }
 
+        private object Upload(byte[] data)
+        {
+            return uploads.UploadPhotoStream(new PhotoResult(TaskResult.OK) { ChosenPhoto = new MemoryStream(data), OriginalFileName = "photo.jpg" });
+        }
+
         private UploadObject Start(UploadState until)
         {
             UploadObject upload = null;
-            Until(until, () =>
-                upload = (UploadObject)uploads.UploadPhotoStream(new PhotoResult(TaskResult.OK) { ChosenPhoto = new MemoryStream(photo), OriginalFileName = "photo.jpg" }));
+            Until(until, () => upload = (UploadObject)Upload(photo));
             return upload;
         }
 
@@ -83,8 +94,23 @@ namespace Jalteto.Tests
         }
 
         [Fact]
+        public void AnUploadRemovedMidTransferDoesNotLand()
+        {
+            TestCloud.Run(() => uploads.OnUploadProgressChanged = (task, value) => uploads.RemoveUpload(task));
+
+            // The stopped transfer reports its error once removed.
+            UploadObject upload = Start(UploadState.UploadStateError);
+
+            Assert.DoesNotContain(upload, uploads.uploadObjectList);
+            Assert.Null(Uploaded(upload));
+        }
+
+        [Fact]
         public void AfterPauseAndResumeTheUploadGoesOnFromTheSizeTheServerHas()
         {
+            object finished = null;
+            Until(UploadState.UploadStateDone, () => finished = Upload(Photo()));
+            states.Clear();
             const int delivered = 30000;
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
             using (CuttingProxy network = new CuttingProxy(serverUrl) { CutAfter = delivered })
@@ -104,14 +130,20 @@ namespace Jalteto.Tests
                             ((CATaskGetUploadFileStatus)CloudAPI.CreateInstance().getUploadFileStatus(upload.uploadFileId)).OnGetUploadFileStatusResponse += (status, e) => reply(status)).size;
                     }
 
+                    // Resumed while another runs, the paused upload, not the finished one, waits
+                    // and starts when the other is done.
+                    object other = null;
                     Until(UploadState.UploadStateDone, () =>
                     {
+                        other = Upload(Photo());
                         uploads.PauseUpload(upload);
-                        uploads.ResumeUpload(upload);
-                    });
+                        uploads.ResumeCurrrentTask();
+                    }, 2);
 
-                    Assert.Equal(new[] { UploadState.UploadStateUploading, UploadState.UploadStateError, UploadState.UploadStatePause, UploadState.UploadStateDone },
-                        states.Select(s => s.Item2));
+                    Assert.Equal(new[] { UploadState.UploadStateUploading, UploadState.UploadStateError, UploadState.UploadStateUploading, UploadState.UploadStatePause,
+                        UploadState.UploadStateWaiting, UploadState.UploadStateDone, UploadState.UploadStateDone }, states.Select(s => s.Item2));
+                    Assert.Equal(other, states[5].Item1);
+                    Assert.Equal(UploadState.UploadStateDone, ((UploadObject)finished).state);
                     Assert.Equal((object)upload, states.Last().Item1);
                     // The resumed request sent only what the server was missing.
                     Assert.Equal((double)(photo.Length - delivered) / photo.Length, progress.Last(), 6);

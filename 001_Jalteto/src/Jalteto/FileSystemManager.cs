@@ -269,7 +269,7 @@ namespace Jalteto
 				string text = System.IO.Path.GetExtension(file.fileName);
 				if (text.Length > 0)
 				{
-					text = text.Substring(1);
+					text = text.Substring(1).ToLower();
 					if (this._helper.isContainsMediaByName(text))
 					{
 						text = "../Resource/image/icon/icon_" + text + ".png";

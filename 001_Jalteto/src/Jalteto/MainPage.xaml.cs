@@ -77,6 +77,7 @@ namespace Jalteto
             // The saved flag alone picks the path: stored credentials are used only when it is
             // true, and otherwise only the name is prefilled.
             bool isAutoLogin = (bool)UserManager.CreateInstance().configData.isAutoLogin;
+            autoLogin.IsChecked = isAutoLogin;
 
 
             // 设置 LoginName

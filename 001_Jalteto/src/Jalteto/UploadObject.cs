@@ -116,6 +116,7 @@ namespace Jalteto
             //如果不马上创建就进入队列等待状态
             if (!bImmediate)
             {
+                state = UploadState.UploadStateWaiting;
                 if (OnUploadStateChanged != null)
                 {
                     OnUploadStateChanged(UploadState.UploadStateWaiting);
@@ -124,6 +125,7 @@ namespace Jalteto
             }
 
             uploadErr = UploadErrorType.UploadErrorSuccess;
+            state = UploadState.UploadStateUploading;
 
             if (uploadFileId == 1 || fileSize == 0) //新创建的任务
             {
@@ -156,6 +158,7 @@ namespace Jalteto
         public void PauseUpload()
         {
             StopUpload(); //直接废弃旧任务，恢复时继续（检查提交状态）
+            state = UploadState.UploadStatePause;
 
             if (OnUploadStateChanged != null)
             {
@@ -168,7 +171,7 @@ namespace Jalteto
         /// </summary>
         public void RemoveUpload()
         {
-            
+            StopUpload();
         }
 
         /// <summary>
@@ -239,6 +242,7 @@ namespace Jalteto
             else
             {
                 isUploading = false;
+                state = UploadState.UploadStateError;
                 OnUploadError(UploadErrorType.UploadErrorCreateFold);
             }
             
@@ -254,6 +258,7 @@ namespace Jalteto
             else
             {
                 isUploading = false;
+                state = UploadState.UploadStateError;
                 OnUploadError(UploadErrorType.UploadErrorCreateFile);
             }
             
@@ -354,6 +359,7 @@ namespace Jalteto
             else
             {
                 isUploading = false;
+                state = UploadState.UploadStateError;
                 OnUploadError(UploadErrorType.UploadErrorWriteFile);
             }
             
@@ -362,6 +368,7 @@ namespace Jalteto
         public void OnCommitUploadFileResponse(CARespFile listFiles)
         {
             isUploading = false;
+            state = listFiles != null ? UploadState.UploadStateDone : UploadState.UploadStateError;
             if (listFiles != null)
             {
                 if (OnUploadFinish != null)

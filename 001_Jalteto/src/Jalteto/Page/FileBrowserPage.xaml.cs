@@ -18,6 +18,7 @@ using Coding4Fun.Phone.Controls;
 using System.Windows.Navigation;
 using System.Collections;
 using FTControl.ListBoxWithCheckBoxes;
+using LateStart;
 
 namespace Jalteto
 {
@@ -283,6 +284,7 @@ namespace Jalteto
         private void SwitchToNormalState()
         {
             FileListBox.IsInChooseState = false;
+            IsInEditState = false;
             ApplicationBar = applicationBarChoose;
         }
 

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Threading;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
+using TombstoneHelper;
 
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Phone.Tasks;

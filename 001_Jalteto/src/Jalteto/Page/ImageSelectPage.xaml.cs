@@ -8,6 +8,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
 using Microsoft.Phone.Controls;
+using TombstoneHelper;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
