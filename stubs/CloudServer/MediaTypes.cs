@@ -1,3 +1,6 @@
+/*
+ * Part of the stand-in cloud API server: the media type numbers it reports for each file.
+ */
 using System;
 using System.IO;
 using System.Linq;

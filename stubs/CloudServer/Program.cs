@@ -1,3 +1,6 @@
+/*
+ * Start of the stand-in cloud API server: serves the given accounts on 127.0.0.1 at the given port.
+ */
 using System;
 using System.Collections.Generic;
 

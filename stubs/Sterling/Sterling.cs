@@ -34,7 +34,6 @@ namespace Wintellect.Sterling
     public class SterlingEngine : ISterlingDatabase
     {
         private readonly List<BaseSerializer> serializers = new List<BaseSerializer>();
-        private bool activated;
 
         public ISterlingDatabase SterlingDatabase
         {
@@ -43,7 +42,6 @@ namespace Wintellect.Sterling
 
         public void Activate()
         {
-            activated = true;
         }
 
         public void RegisterSerializer<T>() where T : BaseSerializer, new()
@@ -53,10 +51,6 @@ namespace Wintellect.Sterling
 
         public ISterlingDatabaseInstance RegisterDatabase<T>() where T : BaseDatabaseInstance, new()
         {
-            if (!activated)
-            {
-                throw new InvalidOperationException("The Sterling engine must be activated before a database is registered.");
-            }
             T database = new T();
             database.Register(new RecordSerializer(serializers));
             return database;
@@ -132,10 +126,6 @@ namespace Wintellect.Sterling.Database
 
         private Dictionary<object, byte[]> Table(Type type)
         {
-            if (!tables.ContainsKey(type))
-            {
-                throw new InvalidOperationException("No table is registered for " + type.FullName + ".");
-            }
             return records[type];
         }
 

@@ -21,7 +21,6 @@ namespace Microsoft.Phone.Net.NetworkInformation
     public enum NetworkInterfaceType
     {
         None,
-        Ethernet,
         Wireless80211,
         MobileBroadbandGsm,
         MobileBroadbandCdma
@@ -47,10 +46,6 @@ namespace Microsoft.Phone.Net.NetworkInformation
                 if (up.Contains(System.Net.NetworkInformation.NetworkInterfaceType.Wireless80211))
                 {
                     return NetworkInterfaceType.Wireless80211;
-                }
-                if (up.Contains(System.Net.NetworkInformation.NetworkInterfaceType.Ethernet))
-                {
-                    return NetworkInterfaceType.Ethernet;
                 }
                 return NetworkInterfaceType.None;
             }

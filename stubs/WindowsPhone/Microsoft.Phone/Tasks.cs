@@ -12,7 +12,6 @@ namespace Microsoft.Phone.Tasks
 {
     public enum TaskResult
     {
-        None,
         OK,
         Cancel
     }
@@ -24,10 +23,6 @@ namespace Microsoft.Phone.Tasks
 
     public class PhotoResult : TaskEventArgs
     {
-        public PhotoResult()
-        {
-        }
-
         public PhotoResult(TaskResult taskResult)
         {
             TaskResult = taskResult;
