@@ -12,6 +12,7 @@ namespace Jalteto.Tests
     /// A network between the app and the server that can break: it passes every connection on to
     /// the server, and while CutAfter is set it drops the app's connection once that many bytes of a
     /// PUT's body have gone through, as a lost mobile connection would; the server is left waiting.
+    /// OnPut, when set, is called as a PUT reaches it, before the PUT goes on to the server.
     /// </summary>
     internal sealed class CuttingProxy : IDisposable
     {
@@ -27,6 +28,8 @@ namespace Jalteto.Tests
         }
 
         public int CutAfter { get; set; } = -1;
+
+        public Action OnPut { get; set; }
 
         public string Url
         {
@@ -64,6 +67,10 @@ namespace Jalteto.Tests
                 {
                     string text = Encoding.ASCII.GetString(buffer, 0, read);
                     int put = text.IndexOf("PUT ");
+                    if (mayCut && put >= 0 && OnPut != null)
+                    {
+                        OnPut();
+                    }
                     if (mayCut && CutAfter >= 0 && left < 0 && put >= 0)
                     {
                         left = text.IndexOf("\r\n\r\n", put) + 4 + CutAfter;

@@ -74,6 +74,22 @@ namespace Jalteto.Tests
             return upload;
         }
 
+        /// <summary>
+        /// Runs the test with the app's requests going through the network.
+        /// </summary>
+        private static void Through(CuttingProxy network, string serverUrl, Action test)
+        {
+            Environment.SetEnvironmentVariable("CLOUD_API_URL", network.Url);
+            try
+            {
+                test();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
+            }
+        }
+
         private CloudServer.Node Uploaded(UploadObject upload)
         {
             CloudServer.Node folder = TestCloud.Drive.Child(CloudServer.Drive.NewPhotos, FileSystemManager.CreateInstance().longliveUploadFolderName());
@@ -96,13 +112,19 @@ namespace Jalteto.Tests
         [Fact]
         public void AnUploadRemovedMidTransferDoesNotLand()
         {
-            TestCloud.Run(() => uploads.OnUploadProgressChanged = (task, value) => uploads.RemoveUpload(task));
+            string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
+            using (CuttingProxy network = new CuttingProxy(serverUrl))
+            {
+                network.OnPut = () => TestCloud.Run(() => uploads.RemoveUpload(uploads.uploadObjectList.Last()));
+                Through(network, serverUrl, () =>
+                {
+                    // The stopped transfer reports its error once removed.
+                    UploadObject upload = Start(UploadState.UploadStateError);
 
-            // The stopped transfer reports its error once removed.
-            UploadObject upload = Start(UploadState.UploadStateError);
-
-            Assert.DoesNotContain(upload, uploads.uploadObjectList);
-            Assert.Null(Uploaded(upload));
+                    Assert.DoesNotContain(upload, uploads.uploadObjectList);
+                    Assert.Null(Uploaded(upload));
+                });
+            }
         }
 
         [Fact]
@@ -115,8 +137,7 @@ namespace Jalteto.Tests
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
             using (CuttingProxy network = new CuttingProxy(serverUrl) { CutAfter = delivered })
             {
-                Environment.SetEnvironmentVariable("CLOUD_API_URL", network.Url);
-                try
+                Through(network, serverUrl, () =>
                 {
                     UploadObject upload = Start(UploadState.UploadStateError);
                     network.CutAfter = -1;
@@ -148,11 +169,7 @@ namespace Jalteto.Tests
                     // The resumed request sent only what the server was missing.
                     Assert.Equal((double)(photo.Length - delivered) / photo.Length, progress.Last(), 6);
                     Assert.Equal(photo, Uploaded(upload).Data);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
-                }
+                });
             }
         }
     }
