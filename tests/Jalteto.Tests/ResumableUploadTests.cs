@@ -75,18 +75,22 @@ namespace Jalteto.Tests
         }
 
         /// <summary>
-        /// Runs the test with the app's requests going through the network.
+        /// Runs the test with the app's requests going through a network between it and the server.
         /// </summary>
-        private static void Through(CuttingProxy network, string serverUrl, Action test)
+        private static void Through(Action<CuttingProxy> test)
         {
-            Environment.SetEnvironmentVariable("CLOUD_API_URL", network.Url);
-            try
+            string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
+            using (CuttingProxy network = new CuttingProxy(serverUrl))
             {
-                test();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
+                Environment.SetEnvironmentVariable("CLOUD_API_URL", network.Url);
+                try
+                {
+                    test(network);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
+                }
             }
         }
 
@@ -112,19 +116,15 @@ namespace Jalteto.Tests
         [Fact]
         public void AnUploadRemovedMidTransferDoesNotLand()
         {
-            string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
-            using (CuttingProxy network = new CuttingProxy(serverUrl))
+            Through(network =>
             {
                 network.OnPut = () => TestCloud.Run(() => uploads.RemoveUpload(uploads.uploadObjectList.Last()));
-                Through(network, serverUrl, () =>
-                {
-                    // The stopped transfer reports its error once removed.
-                    UploadObject upload = Start(UploadState.UploadStateError);
+                // The stopped transfer reports its error once removed.
+                UploadObject upload = Start(UploadState.UploadStateError);
 
-                    Assert.DoesNotContain(upload, uploads.uploadObjectList);
-                    Assert.Null(Uploaded(upload));
-                });
-            }
+                Assert.DoesNotContain(upload, uploads.uploadObjectList);
+                Assert.Null(Uploaded(upload));
+            });
         }
 
         [Fact]
@@ -134,43 +134,40 @@ namespace Jalteto.Tests
             Until(UploadState.UploadStateDone, () => finished = Upload(Photo()));
             states.Clear();
             const int delivered = 30000;
-            string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
-            using (CuttingProxy network = new CuttingProxy(serverUrl) { CutAfter = delivered })
+            Through(network =>
             {
-                Through(network, serverUrl, () =>
+                network.CutAfter = delivered;
+                UploadObject upload = Start(UploadState.UploadStateError);
+                network.CutAfter = -1;
+                progress.Clear();
+                // The line went down before the server had taken in all that reached it.
+                long size = 0;
+                for (int i = 0; i < 200 && size != delivered; i++)
                 {
-                    UploadObject upload = Start(UploadState.UploadStateError);
-                    network.CutAfter = -1;
-                    progress.Clear();
-                    // The line went down before the server had taken in all that reached it.
-                    long size = 0;
-                    for (int i = 0; i < 200 && size != delivered; i++)
-                    {
-                        Thread.Sleep(25);
-                        size = TestCloud.Call<CARespUploadFileStatus>(reply =>
-                            ((CATaskGetUploadFileStatus)CloudAPI.CreateInstance().getUploadFileStatus(upload.uploadFileId)).OnGetUploadFileStatusResponse += (status, e) => reply(status)).size;
-                    }
+                    Thread.Sleep(25);
+                    size = TestCloud.Call<CARespUploadFileStatus>(reply =>
+                        ((CATaskGetUploadFileStatus)CloudAPI.CreateInstance().getUploadFileStatus(upload.uploadFileId)).OnGetUploadFileStatusResponse += (status, e) => reply(status)).size;
+                }
 
-                    // Resumed while another runs, the paused upload, not the finished one, waits
-                    // and starts when the other is done.
-                    object other = null;
-                    Until(UploadState.UploadStateDone, () =>
-                    {
-                        other = Upload(Photo());
-                        uploads.PauseUpload(upload);
-                        uploads.ResumeCurrrentTask();
-                    }, 2);
+                // Resumed while another runs, the paused upload, not the finished one, waits
+                // and starts when the other is done.
+                object other = null;
+                Until(UploadState.UploadStateDone, () =>
+                {
+                    other = Upload(Photo());
+                    uploads.PauseUpload(upload);
+                    uploads.ResumeCurrrentTask();
+                }, 2);
 
-                    Assert.Equal(new[] { UploadState.UploadStateUploading, UploadState.UploadStateError, UploadState.UploadStateUploading, UploadState.UploadStatePause,
-                        UploadState.UploadStateWaiting, UploadState.UploadStateDone, UploadState.UploadStateDone }, states.Select(s => s.Item2));
-                    Assert.Equal(other, states[5].Item1);
-                    Assert.Equal(UploadState.UploadStateDone, ((UploadObject)finished).state);
-                    Assert.Equal((object)upload, states.Last().Item1);
-                    // The resumed request sent only what the server was missing.
-                    Assert.Equal((double)(photo.Length - delivered) / photo.Length, progress.Last(), 6);
-                    Assert.Equal(photo, Uploaded(upload).Data);
-                });
-            }
+                Assert.Equal(new[] { UploadState.UploadStateUploading, UploadState.UploadStateError, UploadState.UploadStateUploading, UploadState.UploadStatePause,
+                    UploadState.UploadStateWaiting, UploadState.UploadStateDone, UploadState.UploadStateDone }, states.Select(s => s.Item2));
+                Assert.Equal(other, states[5].Item1);
+                Assert.Equal(UploadState.UploadStateDone, ((UploadObject)finished).state);
+                Assert.Equal((object)upload, states.Last().Item1);
+                // The resumed request sent only what the server was missing.
+                Assert.Equal((double)(photo.Length - delivered) / photo.Length, progress.Last(), 6);
+                Assert.Equal(photo, Uploaded(upload).Data);
+            });
         }
     }
 }
