@@ -37,7 +37,7 @@ namespace CloudAPI_Task
                 file = new CARespUploadFile();
                 file.uploadFileId =  Int64.Parse( element.Element("uploadFileId").Value);
                 file.fileUploadUrl = element.Element("fileUploadUrl").Value;
-                file.fileCommitUrl = element.Element("fileCommitUrl").Value;
+                file.fileCommitUrl = ElementHelper.getChildNodeValue(element, "fileCommitUrl");
                 file.fileDataExists = Int32.Parse( element.Element("fileDataExists").Value);
             }
 

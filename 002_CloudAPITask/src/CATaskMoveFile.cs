@@ -49,7 +49,7 @@ namespace CloudAPI_Task
                 file.fileId = ElementHelper.getChildNodeInt64Value(element, "id");
                 file.fileName = ElementHelper.getChildNodeValue(element, "name");
                 file.createDate = ElementHelper.getChildNodeDateValue(element, "createDate");
-                file.md5 = ElementHelper.getChildNodeValue(element, "name");
+                file.md5 = ElementHelper.getChildNodeValue(element, "md5");
                 file.fileSize = ElementHelper.getChildNodeInt64Value(element, "size");
                 file.rev = ElementHelper.getChildNodeInt64Value(element, "rev");
             }

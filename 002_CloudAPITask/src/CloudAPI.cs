@@ -458,9 +458,9 @@ namespace CloudAPI_Task
             if (statisticsReport == null)
             {
                 statisticsReport = new DispatcherTimer();
+                statisticsReport.Tick += new EventHandler(StatisticsReport);
             }
             statisticsReport.Interval= TimeSpan.FromSeconds(times);
-            statisticsReport.Tick += new EventHandler(StatisticsReport);
             statisticsReport.Start();
 
         }
@@ -483,9 +483,9 @@ namespace CloudAPI_Task
             if (heartBeat == null)
             {
                 heartBeat = new DispatcherTimer();
+                heartBeat.Tick += new EventHandler(keepUserSession);
             }
             heartBeat.Interval = TimeSpan.FromSeconds(times);
-            heartBeat.Tick += new EventHandler(keepUserSession);
             heartBeat.Start();
         }
 

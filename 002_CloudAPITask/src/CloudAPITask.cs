@@ -362,7 +362,7 @@ namespace CloudAPI_Task
         /// Common tail for every request style. On success, the reply length in characters is added
         /// to APIUtil.downloadDataflow and the text is parsed. A root named error becomes an
         /// Exception carrying its message child, while the element is still passed on. An empty
-        /// reply leaves element null.
+        /// reply leaves element null, and a reply that does not parse is passed on as the error.
         /// </summary>
         private void responseCompleted(object sender, Exception error, string xmlstr)
         {
@@ -405,7 +405,7 @@ namespace CloudAPI_Task
                 }
                 catch (Exception xmlerror)
                 {
-                    throw xmlerror;
+                    error = xmlerror;
                 }
             }
 
@@ -474,6 +474,13 @@ namespace CloudAPI_Task
         {
             if (e.Cancelled == true)
             {
+                return;
+            }
+
+            // Result is read only when Error is null, because reading it after a failed call throws.
+            if (e.Error != null)
+            {
+                responseCompleted(null, e.Error, string.Empty);
                 return;
             }
 

@@ -29,9 +29,10 @@ namespace CloudAPI_Task
         {
             string value = getChildNodeValue(element, name);
             DateTime date = DateTime.Now;
-            if (!String.IsNullOrEmpty(value))
+            DateTime parsed;
+            if (!String.IsNullOrEmpty(value) && DateTime.TryParse(value, out parsed))
             {
-                DateTime.TryParse(value, out date);
+                date = parsed;
             }
             return date;
         }

@@ -37,6 +37,39 @@ namespace Jalteto.Tests
             return TestCloud.Drive.NewFile(parentId, name, data, Convert.ToHexString(MD5.HashData(data)).ToLowerInvariant());
         }
 
+        /// <summary>
+        /// Makes the call against a server that answers its request with the one reply body given.
+        /// </summary>
+        private static T Answered<T>(string body, Action<Action<T>> start)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
+            Environment.SetEnvironmentVariable("CLOUD_API_URL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                using (TcpClient connection = listener.AcceptTcpClient())
+                {
+                    StreamReader request = new StreamReader(connection.GetStream());
+                    while (!string.IsNullOrEmpty(request.ReadLine()))
+                    {
+                    }
+                    byte[] reply = System.Text.Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nConnection: close\r\nContent-Length: "
+                        + System.Text.Encoding.UTF8.GetByteCount(body) + "\r\n\r\n" + body);
+                    connection.GetStream().Write(reply, 0, reply.Length);
+                }
+            });
+            try
+            {
+                return TestCloud.Call(start);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
+                listener.Stop();
+            }
+        }
+
         private static (long, CARespListFiles, Exception) ListFiles(long folderId)
         {
             CAReqListFile request = new CAReqListFile() { folderId = folderId, pageNum = 1, pageSize = 100 };
@@ -177,6 +210,11 @@ namespace Jalteto.Tests
                 ((CATaskCreateUploadFile)api.createUploadFile(request)).OnCreateUploadFileResponse += u => reply(u));
             Assert.Equal(0, upload.fileDataExists);
 
+            // A reply without a commit address: the address is made from the upload address.
+            Assert.Equal("http://127.0.0.1:81/commitUploadFile.action", Answered<CARespUploadFile>(
+                "<uploadFile><uploadFileId>7</uploadFileId><fileUploadUrl>http://127.0.0.1:81/upload</fileUploadUrl><fileDataExists>0</fileDataExists></uploadFile>",
+                reply => ((CATaskCreateUploadFile)api.createUploadFile(request)).OnCreateUploadFileResponse += u => reply(u)).fileCommitUrl);
+
             Func<Stream, long, (bool, long)> send = (stream, offset) =>
             {
                 long progress = 0;
@@ -251,7 +289,7 @@ namespace Jalteto.Tests
                 ((CATaskRenameFile)api.renameFile(file.Id, "taken.txt")).OnRenameFileResponse += (sender, f, id, e) => reply(e));
 
             Assert.Null(error);
-            Assert.Equal("b.txt", renamed.fileName);
+            Assert.Equal(("b.txt", file.Md5), (renamed.fileName, renamed.md5));
             Assert.Equal(("New", sub.Id), (renamedFolder.fileName, folderId));
             Assert.Equal("APIErrorFileAlreadyExists", taken.Message);
             Assert.Equal("b.txt", file.Name);
@@ -274,7 +312,7 @@ namespace Jalteto.Tests
             Exception intoAFile = TestCloud.Call<Exception>(reply =>
                 ((CATaskMoveFile)api.moveFile(file.Id, file.Id, string.Empty)).OnMoveFileResponse += (sender, f, id, dest, e) => reply(e));
 
-            Assert.Equal(("moved.txt", to.Id), (moved.fileName, destination));
+            Assert.Equal(("moved.txt", file.Md5, to.Id), (moved.fileName, moved.md5, destination));
             Assert.Null(movedFolder);
             Assert.Equal(to.Id, file.ParentId);
             Assert.Equal(to.Id, folder.ParentId);
@@ -329,6 +367,10 @@ namespace Jalteto.Tests
             Assert.Equal(CloudApiServer.Capacity, info.capacity);
             Assert.Equal(CloudApiServer.Capacity - TestCloud.Drive.StoredBytes, info.available);
             Assert.Equal(CloudApiServer.MaxFilesize, info.maxFilesize);
+
+            // A reply that is not XML is handed on as the error.
+            Assert.IsAssignableFrom<System.Xml.XmlException>(Answered<Exception>("<userInfo><capacity>",
+                reply => ((CATaskGetUserInfo)api.getUserInfo()).OnGetUserInfoResponse += (userInfo, e) => reply(e)));
         }
 
         [Fact]

@@ -150,10 +150,10 @@ namespace Jalteto
             if (statisticsReport == null)
             {
                 statisticsReport = new DispatcherTimer();
+                statisticsReport.Tick += StatisticsReport;
             }
 
             statisticsReport.Interval = TimeSpan.FromSeconds(times);
-            statisticsReport.Tick += StatisticsReport;
             statisticsReport.Start();
         }
 
