@@ -109,8 +109,37 @@ namespace Jalteto.Tests
             Assert.Equal(0.99, progress.Last());
             Assert.Equal(photo, Uploaded(upload).Data);
 
-            UploadObject saved = uploads.reloadUploadList().Single(u => u.uploadFileId == upload.uploadFileId);
+            UploadObject saved = null;
+            TestCloud.Run(() => saved = uploads.reloadUploadList().Single(u => u.uploadFileId == upload.uploadFileId));
             Assert.Equal((upload.fileName, upload.fileSize, upload.fileDate), (saved.fileName, saved.fileSize, saved.fileDate));
+
+            // A photo added while another uploads waits for it.
+            states.Clear();
+            object second = null;
+            Until(UploadState.UploadStateDone, () =>
+            {
+                Upload(photo);
+                second = Upload(Photo());
+            }, 2);
+            Assert.Equal(new[] { UploadState.UploadStateUploading, UploadState.UploadStateWaiting, UploadState.UploadStateDone,
+                UploadState.UploadStateUploading, UploadState.UploadStateDone }, states.Select(s => s.Item2));
+            Assert.Equal(second, states[3].Item1);
+        }
+
+        [Fact]
+        public void AReloadedUploadReportsToTheManagerAndStopsWhenItsPhotoIsGone()
+        {
+            Through(network =>
+            {
+                network.CutAfter = 30000;
+                UploadObject upload = Start(UploadState.UploadStateError);
+                network.CutAfter = -1;
+                UploadObject reloaded = null;
+                TestCloud.Run(() => reloaded = uploads.reloadUploadList().Single(u => u.uploadFileId == upload.uploadFileId));
+
+                Until(UploadState.UploadStateError, () => uploads.ResumeUpload(reloaded));
+                Assert.Equal(UploadState.UploadStateError, reloaded.state);
+            });
         }
 
         [Fact]

@@ -79,7 +79,7 @@ namespace Jalteto
             else
             {
                 // _curTask 已经赋值了
-                uploadObj.BeginUpload(true);
+                uploadObj.BeginUpload(false);
             }
             // save upload file to list
             SaveUploadList();
@@ -160,6 +160,10 @@ namespace Jalteto
                     foreach (UploadSaveObject obj in uploadSaveList)
                     {
                         UploadObject uploadObj = new UploadObject();
+                        uploadObj.OnUploadStateChanged += new UploadObject.UploadStateChanged(this.OnUploadStateChanged);
+                        uploadObj.OnUploadProgress += new UploadObject.UploadProgress(this.OnUploadProgress);
+                        uploadObj.OnUploadFinish += new UploadObject.UploadFinish(this.OnUploadFinish);
+                        uploadObj.OnUploadError += new UploadObject.UploadError(this.OnUploadError);
                         uploadObj.uploadFileId = obj.uploadFileId;
                         uploadObj.state = obj.state;
                         uploadObj.originalFileName = obj.originalFileName;

@@ -207,6 +207,13 @@ namespace Jalteto
         /// </summary>
         public void createUploadFileWithStream(Stream stream)
         {
+            if (stream == null)
+            {
+                isUploading = false;
+                state = UploadState.UploadStateError;
+                OnUploadError(UploadErrorType.UploadErrorFileNotFound);
+                return;
+            }
             CAReqUploadFile uploadFile = new CAReqUploadFile();
             uploadFile.md5 = Util.ExcuteStreamMD5Encrypt(stream);
             uploadFile.fileName = fileName;
@@ -334,6 +341,9 @@ namespace Jalteto
         {
             if (stream == null)
             {
+                isUploading = false;
+                state = UploadState.UploadStateError;
+                OnUploadError(UploadErrorType.UploadErrorFileNotFound);
                 return;
             }
             CAReqUploadFileData reqUploadFileData = new CAReqUploadFileData();
