@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using CloudAPI_Task;
 using LateStart;
 using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.Media;
@@ -108,8 +109,15 @@ namespace Jalteto.Tests
             double progress = 0;
             TestCloud.Run(() => photos.OnUploadPhotoProgress = sender => progress = ((UploadPhotoObject)sender).current);
             Environment.SetEnvironmentVariable("PHONE_CHOSEN_PHOTO", photoFile);
-            TestCloud.Run(() => PickImageUpload.CreateInstance().takeMediaFromCamera(0));
+            long sent = 0;
+            TestCloud.Run(() =>
+            {
+                sent = APIUtil.uploadDataflow;
+                PickImageUpload.CreateInstance().takeMediaFromCamera(0);
+            });
             WaitFor(() => finished.Count == 1);
+            // The photo's bytes are counted once, however often progress is reported.
+            Assert.Equal(sent + new FileInfo(photoFile).Length, TestCloud.Call<long>(reply => reply(APIUtil.uploadDataflow)));
 
             UploadPhotoObject photo = photos.uploadObjectList.Single();
             Assert.Equal(UploadState.UploadStateDone, photo.state);
@@ -150,6 +158,11 @@ namespace Jalteto.Tests
             WaitFor(() => finished.Count == 6);
             Assert.All(added, p => Assert.Equal(UploadState.UploadStateDone, p.state));
             Assert.All(added, p => Assert.NotNull(TestCloud.Drive.Child(photos.parentFolderId, p.fileName)));
+
+            // With no page listening for the finish, the queue still settles and moves on.
+            TestCloud.Run(() => photos.OnUploadPhotoFinish = null);
+            added = AddPhotos(6, out states, out running);
+            WaitFor(() => added.All(p => p.state == UploadState.UploadStateDone));
         }
 
         [Fact]
@@ -184,6 +197,13 @@ namespace Jalteto.Tests
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
             Environment.SetEnvironmentVariable("CLOUD_API_URL", UrlOf(silent));
             List<UploadPhotoObject> added = AddPhotos(6, out UploadState[] states, out int running);
+            // The folder request makes a sixth transfer: the waiting photo still waits.
+            Assert.Equal(6, TestCloud.Call<int>(reply =>
+            {
+                photos.createPhotoFolder();
+                photos.ReStartUploadPhoto();
+                reply(photos.RequestsCount());
+            }));
             Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
 
             // A new start of the app: its earlier transfers are gone, one of them having left the

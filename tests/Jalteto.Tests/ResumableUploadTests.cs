@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using CloudAPI_Task;
 using Microsoft.Phone.Tasks;
@@ -127,13 +129,22 @@ namespace Jalteto.Tests
         }
 
         [Fact]
-        public void AReloadedUploadReportsToTheManagerAndStopsWhenItsPhotoIsGone()
+        public void AResumedUploadStopsWhenTheServerIsOutOfReachOrItsPhotoIsGone()
         {
             Through(network =>
             {
                 network.CutAfter = 30000;
                 UploadObject upload = Start(UploadState.UploadStateError);
                 network.CutAfter = -1;
+
+                TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                Environment.SetEnvironmentVariable("CLOUD_API_URL", "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+                closed.Stop();
+                Until(UploadState.UploadStateError, () => uploads.ResumeUpload(upload));
+                Environment.SetEnvironmentVariable("CLOUD_API_URL", network.Url);
+
+                // Reloaded, it reports to the manager, and without its photo it stops.
                 UploadObject reloaded = null;
                 TestCloud.Run(() => reloaded = uploads.reloadUploadList().Single(u => u.uploadFileId == upload.uploadFileId));
 

@@ -32,6 +32,8 @@ namespace Jalteto
 
         public long requestTag { get; set; }
 
+        private long countedBytesSent;
+
 
         public bool WaitingForExternalPower { get; set; }
         public bool WaitingForExternalPowerDueToBatterySaverMode { get; set; }
@@ -76,6 +78,8 @@ namespace Jalteto
                         BackgroundTransferService.Remove(newRequest);
                 }
                 ExceptionLog.CreateInstance().setExceptionLog("AddBackgroundTransfer err:" + e.ToString());
+                if (this.OnDidFinishSelector != null)
+                    this.OnDidFinishSelector(this, false, e);
             }
         }
 
@@ -285,7 +289,7 @@ namespace Jalteto
                             if (this.OnDidFinishSelector != null)
                                 this.OnDidFinishSelector(this, true, transfer.TransferError);
                         }
-                        else if (transfer.TransferError != null && this.OnDidFinishSelector != null)
+                        else if (this.OnDidFinishSelector != null)
                         {
                             this.OnDidFinishSelector(this, false, transfer.TransferError);
                         }
@@ -299,7 +303,9 @@ namespace Jalteto
                         totalBytesRead = transfer.BytesReceived;
                         totalBytesRead = transfer.BytesSent;
 
-                        APIUtil.uploadDataflow += totalBytesRead;
+                        // BytesSent counts the whole transfer; only what is new since the last event is added.
+                        APIUtil.uploadDataflow += totalBytesRead - this.countedBytesSent;
+                        this.countedBytesSent = totalBytesRead;
 
                         if (this.OnDidFinishLoadingSelector != null)
                             this.OnDidFinishLoadingSelector(this, transfer.BytesSent); ;

@@ -290,6 +290,12 @@ namespace Jalteto
             {
                 dealWithRespUploadFile(uploadFileStatus);
             }
+            else
+            {
+                isUploading = false;
+                state = UploadState.UploadStateError;
+                OnUploadError(UploadErrorType.UploadErrorTimeout);
+            }
         }
 
         public void commitUploadFile(CARespUploadFile uploadFile)
@@ -381,6 +387,9 @@ namespace Jalteto
             state = listFiles != null ? UploadState.UploadStateDone : UploadState.UploadStateError;
             if (listFiles != null)
             {
+                // 上传完成, 不再需要照片流
+                photoStream.Dispose();
+                photoStream = null;
                 if (OnUploadFinish != null)
                 {
                     OnUploadFinish();

@@ -247,20 +247,22 @@ namespace Jalteto
             photoOject.uploadFileId = dateTime.Ticks;
             photoOject.state = UploadState.UploadStateWaiting;
             photoOject.fileURL = e.Name;
-            photoOject.fileSize = (long)e.GetImage().Length;
+            Stream image = e.GetImage();
+            photoOject.fileSize = (long)image.Length;
             photoOject.fileDate = dateTime;
             photoOject.fileName = PickImageUpload.uploadFileNameFromDate(dateTime, "jpg");
             // Hashes the library stream directly, while UploadPhotoStream hashes the saved copy;
             // the MD5 is sent as Edrive-FileMD5 and also names the response file.
-            photoOject.fileMD5 = Util.ExcuteStreamMD5Encrypt(e.GetImage());
+            photoOject.fileMD5 = Util.ExcuteStreamMD5Encrypt(image);
             var sf = IsolatedStorageFile.GetUserStoreForApplication();
             string inputfile = string.Format("{0}{1}", savePhotoDirectory(), photoOject.fileName);
             // If a file already sits at this cache path, it is kept as it is and the new image is
             // not written.
             if (!sf.FileExists(inputfile))
             {
-                Util.moveFile(inputfile, e.GetImage());
+                Util.moveFile(inputfile, image);
             }
+            image.Close();
             photoOject.saveFilePath = inputfile;
             BeginUploadPhoto(photoOject);
             return photoOject;
@@ -339,7 +341,7 @@ namespace Jalteto
             int requestCount = HTTPBackgroundRequest.RequestsCount();
             foreach (UploadPhotoObject photoObject in uploadObjectList)
             {
-                if (requestCount == 5)
+                if (requestCount >= 5)
                 {
                     break;
                 }
@@ -433,29 +435,29 @@ namespace Jalteto
             {
                 if (photoObject.uploadFileId == request.requestTag)
                 {
-                    // The state change, the cache deletion and the restart of waiting items all
-                    // happen only when a finish handler is assigned.
+                    // The state change, the cache deletion and the restart of waiting items
+                    // happen whether or not a finish handler is assigned.
+                    if (result)
+                    {
+                        photoObject.state = UploadState.UploadStateDone;
+                    }
+                    else
+                    {
+                        photoObject.state = UploadState.UploadStateError;
+                    }
                     if (OnUploadPhotoFinish != null)
                     {
-                        if (result)
-                        {
-                            photoObject.state = UploadState.UploadStateDone;
-                        }
-                        else
-                        {
-                            photoObject.state = UploadState.UploadStateError;
-                        }
                         OnUploadPhotoFinish(photoObject);
-                        var store = IsolatedStorageFile.GetUserStoreForApplication();
-                        if (store.FileExists(photoObject.saveFilePath))
-                        {
-                            // The cached copy is deleted whether the upload succeeded or failed.
-                            store.DeleteFile(photoObject.saveFilePath);
-                        }
-                        // Called after each finished upload so that waiting photos can take free
-                        // slots.
-                        ReStartUploadPhoto();
                     }
+                    var store = IsolatedStorageFile.GetUserStoreForApplication();
+                    if (store.FileExists(photoObject.saveFilePath))
+                    {
+                        // The cached copy is deleted whether the upload succeeded or failed.
+                        store.DeleteFile(photoObject.saveFilePath);
+                    }
+                    // Called after each finished upload so that waiting photos can take free
+                    // slots.
+                    ReStartUploadPhoto();
 
                     break;
 
