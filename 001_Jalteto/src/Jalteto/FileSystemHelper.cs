@@ -8,7 +8,7 @@
  * extension-to-media-type table, loaded from an XML file in the app's Resource folder on a thread
  * started by each constructor, supplies the media type when a record has none. Static folder ids
  * keyed by path and per-instance copy/cut state are also held here, and clearCache empties all of
- * it.
+ * it, loading the media-type table again.
  */
 using System;
 using System.Collections.Generic;
@@ -25,8 +25,8 @@ namespace Jalteto
     {
         /// <summary>
         /// Shared by every instance: a lower-case extension without its dot, as written in the
-        /// resource file, mapped to the media type number kept as a string; filled only by
-        /// loadMediaTypeOnThread.
+        /// resource file, mapped to the media type number kept as a string; replaced only by
+        /// loadMediaTypeOnThread once its table is complete.
         /// </summary>
         public static Dictionary<string, string> _dictMediaType = new Dictionary<string, string>();
         /// <summary>
@@ -50,7 +50,7 @@ namespace Jalteto
 
         public FileSystemHelper()
         {
-            // Each new instance starts another load into the shared static table, so lookups made
+            // Each new instance starts another load of the shared static table, so lookups made
             // before the thread finishes return MediaType_Other.
             System.Threading.Thread t = new System.Threading.Thread(loadMediaTypeOnThread);
             t.Start();
@@ -62,14 +62,15 @@ namespace Jalteto
             {
                 copyCutFileList.Clear();
             }
-            // Only the constructor reloads this table, so until another instance is created every
-            // extension lookup returns MediaType_Other.
+            // The table is loaded again, so until that thread finishes every extension lookup
+            // returns MediaType_Other.
             _dictMediaType.Clear();
+            new System.Threading.Thread(loadMediaTypeOnThread).Start();
             if (g_dictFileParentIndex != null)
             {
-                // The index is emptied rather than set to null, so later getFileParentIndex calls
-                // return this empty dictionary instead of reloading the saved XML.
-                g_dictFileParentIndex.Clear();
+                // Set to null, so the next getFileParentIndex call loads the saved XML of the user
+                // then logged in.
+                g_dictFileParentIndex = null;
             }
             dictLongLiveFolder.Clear();
         }
@@ -128,6 +129,8 @@ namespace Jalteto
         {
             string medialTypelocation = "Resource/file/mediaType.xml";
             XElement elem = XElement.Load(medialTypelocation);
+            // Built apart and swapped in whole, so lookups on other threads never see it half filled.
+            Dictionary<string, string> dictMediaType = new Dictionary<string, string>();
 
             elem.Elements("type");
             elem.Element("type");
@@ -148,10 +151,9 @@ namespace Jalteto
                         string[] filetypelist = m.Split(',');
                         foreach (string ext in filetypelist)
                         {
-                            // A duplicate extension, within the file or from a second load into
-                            // the shared table, makes Add throw; the catch logs it and the rest of
-                            // that element's list is dropped.
-                            _dictMediaType.Add(ext, mtvalue);
+                            // A duplicate extension within the file makes Add throw; the catch logs
+                            // it and the rest of that element's list is dropped.
+                            dictMediaType.Add(ext, mtvalue);
                         }
                     }
                     catch (Exception ex)
@@ -161,6 +163,7 @@ namespace Jalteto
                 }
 
             }
+            _dictMediaType = dictMediaType;
 
         }
 
@@ -442,6 +445,12 @@ namespace Jalteto
             deleteFile(file, fileId);
             fileParentIndexRemoveFileId(fileId);
             removeFileIdListFile(fileId, systemFolderId);
+            List<long> fileIdList = getFileIdListOfFolder(folderId, systemFolderId);
+            if (fileIdList != null)
+            {
+                fileIdList.Remove(fileId);
+                saveFileIdList(fileIdList, folderId, systemFolderId);
+            }
         }
         public bool isFolderCached(long folderId, SystemFolderId systemFolderId)
         {
@@ -558,11 +567,11 @@ namespace Jalteto
         {
             string auditFolderName = String.Format("{0}{1}", relativePath, folder.fileName);
             string folderKey = getLongLiveFolderKey(auditFolderName, destParentFolderId);
-            // If the key already exists its stored id is kept; removing and adding it back leaves
-            // the value unchanged, so the first folder recorded for a path stays.
+            // If the key already exists it now names the new folder, so a folder made again at
+            // the same path replaces the earlier id.
             if (dictLongLiveFolder.ContainsKey(folderKey))
             {
-                long value = dictLongLiveFolder[folderKey];
+                long value = folder.fileId;
                 dictLongLiveFolder.Remove(folderKey);
                 dictLongLiveFolder.Add(folderKey, value);
             }

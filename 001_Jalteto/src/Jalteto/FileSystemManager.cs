@@ -275,10 +275,6 @@ namespace Jalteto
 						text = "../Resource/image/icon/icon_" + text + ".png";
 						result = text;
 					}
-					else
-					{
-						result = "../Resource/image/icon/icon_other.png";
-					}
 				}
 				if (result == null)
 				{

@@ -80,6 +80,7 @@ namespace Jalteto
                 // SerializeCredentials is called.
                 _userSettings = new UserSettings();
             }
+            appStorage.Dispose();
 
             return _userSettings;
         }

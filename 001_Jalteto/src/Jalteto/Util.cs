@@ -33,7 +33,13 @@ namespace Jalteto
         public static string ExcuteStreamMD5Encrypt(Stream stream)
         {
             byte[] bytes = new byte[stream.Length];
-            stream.Read(bytes, 0, bytes.Length);
+            stream.Seek(0, SeekOrigin.Begin);
+            int offset = 0;
+            int readCount;
+            while (offset < bytes.Length && (readCount = stream.Read(bytes, offset, bytes.Length - offset)) > 0)
+            {
+                offset += readCount;
+            }
             stream.Seek(0, SeekOrigin.Begin);
             return DataEncryptHelper.ExcuteByteMD5Encrypt(bytes);
         }
@@ -102,18 +108,20 @@ namespace Jalteto
         /// <param name="r_Stream"></param>
         public static void moveFile(string filePaht, Stream r_Stream)
         {
-            IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication();
-            Stream stream = isoStore.OpenFile(filePaht, FileMode.Create, FileAccess.Write);
-            byte[] buffer = new byte[4096];
-            int readCount;
-            r_Stream.Seek(0, SeekOrigin.Begin);
-            int process=0;
-            while ((readCount = r_Stream.Read(buffer, 0, buffer.Length)) > 0)
+            using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
+            using (Stream stream = isoStore.OpenFile(filePaht, FileMode.Create, FileAccess.Write))
             {
-                stream.Write(buffer, 0, readCount);
-                process = process + readCount;
+                byte[] buffer = new byte[4096];
+                int readCount;
+                r_Stream.Seek(0, SeekOrigin.Begin);
+                int process=0;
+                while ((readCount = r_Stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    stream.Write(buffer, 0, readCount);
+                    process = process + readCount;
+                }
+                stream.Close();
             }
-            stream.Close();
         }
 
         public static BitmapImage GetImage(byte[] rawImageBytes)
@@ -143,7 +151,7 @@ namespace Jalteto
                 WriteableBitmap wb = new WriteableBitmap(bitmapImage);
                 Extensions.SaveJpeg(wb, ms, wb.PixelWidth, wb.PixelHeight, 0, 100);
                 ms.Seek(0, SeekOrigin.Begin);
-                returnValue = ms.GetBuffer();
+                returnValue = ms.ToArray();
             }
             return returnValue;
 
