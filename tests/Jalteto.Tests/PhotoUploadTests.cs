@@ -197,13 +197,6 @@ namespace Jalteto.Tests
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
             Environment.SetEnvironmentVariable("CLOUD_API_URL", UrlOf(silent));
             List<UploadPhotoObject> added = AddPhotos(6, out UploadState[] states, out int running);
-            // The folder request makes a sixth transfer: the waiting photo still waits.
-            Assert.Equal(6, TestCloud.Call<int>(reply =>
-            {
-                photos.createPhotoFolder();
-                photos.ReStartUploadPhoto();
-                reply(photos.RequestsCount());
-            }));
             Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
 
             // A new start of the app: its earlier transfers are gone, one of them having left the

@@ -274,25 +274,27 @@ namespace Delay
                             // below.
                             if (GetUriSource(completion.Image) == completion.Uri)
                             {
-                                // Any stream not yet cached is written here, which includes
-                                // streams read from resources under relative URIs.
-                                if (false == IsImageCached(completion.Uri))
-                                {
-                                    CacheImage(completion.Stream, completion.Uri);
-                                }                                
-
                                 try
                                 {
                                     ImageSource workingImageSource;
 
                                         BitmapImage workingImage = new BitmapImage();
-                                        // CacheImage reads the stream to its end, so the position
-                                        // is rewound before decoding.
                                         completion.Stream.Seek(0, SeekOrigin.Begin);
                                         workingImage.SetSource(completion.Stream);
                                         workingImageSource = workingImage;
 
                                     completion.Image.Source = workingImageSource;
+
+                                    // Any stream not yet cached is written here once it has
+                                    // decoded, which includes streams read from resources under
+                                    // relative URIs; data that fails to decode is not kept, so it
+                                    // is fetched again next time. Decoding read the stream, so it
+                                    // is rewound first.
+                                    if (false == IsImageCached(completion.Uri))
+                                    {
+                                        completion.Stream.Seek(0, SeekOrigin.Begin);
+                                        CacheImage(completion.Stream, completion.Uri);
+                                    }
                                 }
                                 catch (Exception)
                                 {

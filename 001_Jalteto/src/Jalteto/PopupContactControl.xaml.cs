@@ -60,11 +60,12 @@ namespace Jalteto
         {
             try
             {
-                IEnumerable<Contact> dataSource = from con in e.Results.Cast<Contact>()
+                // A contact with several numbers is listed once.
+                IEnumerable<Contact> dataSource = (from con in e.Results.Cast<Contact>()
                                                from phoneNumber in con.PhoneNumbers.Cast<ContactPhoneNumber>()
                                               select new { con, phoneNumber } into a
                                               where a.phoneNumber.PhoneNumber != null
-                                               select a.con;
+                                               select a.con).Distinct();
 
                 ContactTable = dataSource;
 
@@ -136,7 +137,7 @@ namespace Jalteto
                     contact.GetType();
                     acc = contact.PhoneNumbers.ElementAt(0);
 
-                    if (acc.Equals("")) {
+                    if (string.IsNullOrEmpty(acc.PhoneNumber)) {
                         continue;
                     }
 
@@ -184,11 +185,11 @@ namespace Jalteto
             
             if (count > 0)
             {
-                progressOverlay.IsEnabled = false;
+                progressOverlay.Visibility = Visibility.Collapsed;
                 ContactResultsData.DataContext = cons;
             }
             else {
-                progressOverlay.IsEnabled = true;
+                progressOverlay.Visibility = Visibility.Visible;
                 progressOverlay.Content = "搜索结果为空";
             }
         }

@@ -32,7 +32,7 @@ namespace Jalteto
                     index = 2;
                 }
 
-                this.OnPopupItem_Click(e, index);
+                this.OnPopupItem_Click(this, index);
             }
 
             PopupManager.CloseMeAsPopup(this);

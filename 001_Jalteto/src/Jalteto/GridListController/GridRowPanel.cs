@@ -35,6 +35,9 @@ namespace Jalteto.GridListController
                    
                     Uri resourceUri = new Uri("/Jalteto;component/Resource/image/background/icon_photo_overlay.png", UriKind.Relative);
                     StreamResourceInfo resourceInfo = Application.GetResourceStream(resourceUri);
+                    // One image read from the stream once, shared by every button.
+                    BitmapImage img = new BitmapImage();
+                    img.SetSource(resourceInfo.Stream);
 
                     for (int i = 0; i < ItemsSource.Count(); i++)
                     {
@@ -42,14 +45,20 @@ namespace Jalteto.GridListController
 
                         OverlayButton overlayButton = new OverlayButton();
                         overlayButton.DataContext = item;
-                        BitmapImage img = new BitmapImage();
-                        img.SetSource(resourceInfo.Stream);
                         overlayButton.OverlayImageSource = img;
                         overlayButton.SetBinding(OverlayButton.ImageSourceProperty,  new Binding("BImage") { FallbackValue = null });
 
                         this.Children.Add(overlayButton);
                         SetLeft(overlayButton, i * 114);
                     }
+                }
+            }
+            else
+            {
+                // The same number of items: the buttons stay and show the new ones.
+                for (int i = 0; i < ItemsSource.Count(); i++)
+                {
+                    ((FrameworkElement)this.Children[i]).DataContext = ItemsSource[i];
                 }
             }
         }

@@ -193,7 +193,7 @@ namespace Jalteto
                     {
                         //  文件夹
                         long folderId = file.fileId;
-                        string Str = string.Format("{0}?FolderId={1:d}&SFolderId={2:d}&Title={3}", "/Page/FileBrowserPage.xaml", folderId, (long)currentSFolderId, file.fileName);
+                        string Str = string.Format("{0}?FolderId={1:d}&SFolderId={2:d}&Title={3}", "/Page/FileBrowserPage.xaml", folderId, (long)currentSFolderId, Uri.EscapeDataString(file.fileName));
                         NavigationService.Navigate(new Uri(Str, UriKind.Relative));
                     }
                     else

@@ -56,9 +56,9 @@ namespace Jalteto.UIController
             }
 
             // 往任务队列里添加Task
-            UploadPhotoManager.CreateInstance().OnUploadPhotoProgress += new UploadPhotoManager.UploadPhotoProgress(OnUploadPhotoProgress);
-            UploadPhotoManager.CreateInstance().OnUploadPhotoFinish += new UploadPhotoManager.UploadPhotoFinish(OnUploadPhotoFinish);
-            UploadPhotoManager.CreateInstance().OnAddUploadPhoto += new UploadPhotoManager.AddUploadPhoto(OnAddUploadPhoto);
+            UploadPhotoManager.CreateInstance().OnUploadPhotoProgress = new UploadPhotoManager.UploadPhotoProgress(OnUploadPhotoProgress);
+            UploadPhotoManager.CreateInstance().OnUploadPhotoFinish = new UploadPhotoManager.UploadPhotoFinish(OnUploadPhotoFinish);
+            UploadPhotoManager.CreateInstance().OnAddUploadPhoto = new UploadPhotoManager.AddUploadPhoto(OnAddUploadPhoto);
             AddUploadFileToList();
             
             alreadyViewLoaded = true;
@@ -299,6 +299,10 @@ namespace Jalteto.UIController
             else if (uploadObj.state == UploadState.UploadStateUploading)
             {
                 uploadStateStr = string.Format("当前进度：{0:0%}", uploadObj.current);
+            }
+            else if (uploadObj.state == UploadState.UploadStatePause)
+            {
+                uploadStateStr = "暂定上传";
             }
             else
             {

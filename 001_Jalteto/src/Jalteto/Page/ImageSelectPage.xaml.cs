@@ -91,16 +91,18 @@ namespace Jalteto.Page
                 // 将图片保存到文件中
                 Picture pic = pictures[iIndex];
                 DateTime nowTime = DateTime.Now;
-                String md5Value = Util.ExcuteStreamMD5Encrypt(pic.GetImage());
+                Stream image = pic.GetImage();
+                String md5Value = Util.ExcuteStreamMD5Encrypt(image);
                 String fileName = pic.Name;
                 String fileSavePath = String.Format("{0}{1}",UploadPhotoManager.savePhotoDirectory(),fileName);
-                Util.moveFile(fileSavePath, pic.GetImage());
+                Util.moveFile(fileSavePath, image);
 
                 UploadPhotoObject photoObject = new UploadPhotoObject();
                 photoObject.uploadFileId = nowTime.Ticks;
                 photoObject.fileMD5 = md5Value;
                 photoObject.fileURL = pic.Name;
-                photoObject.fileSize = pic.GetImage().Length;
+                photoObject.fileSize = image.Length;
+                image.Close();
                 photoObject.fileDate = nowTime;
                 photoObject.fileName = fileName;
                 photoObject.state = UploadState.UploadStateWaiting;
@@ -128,6 +130,9 @@ namespace Jalteto.Page
             //get the overlay BitmapImage
             Uri fileUri = new Uri("/Jalteto;component/Resource/image/background/icon_photo_overlay.png", UriKind.Relative);
             StreamResourceInfo resourceInfo = Application.GetResourceStream(fileUri);
+            // One image read from the stream once, shared by every button.
+            BitmapImage bi2 = new BitmapImage();
+            bi2.SetSource(resourceInfo.Stream);
 
             PictureCollection pictures = mediaL.Pictures;
             foreach (Picture pic in pictures)
@@ -140,8 +145,6 @@ namespace Jalteto.Page
                 overLayBtn.Width = 120;
                 overLayBtn.Height = 120;
 
-                BitmapImage bi2 = new BitmapImage();
-                bi2.SetSource(resourceInfo.Stream);
                 overLayBtn.OverlayImageSource = bi2;
 
                 wrapPanel.Children.Add(overLayBtn);

@@ -71,7 +71,7 @@ namespace Jalteto
             if (queryStrings.Keys.Contains("FolderId"))
             {
                 queryStrings.TryGetValue("FolderId", out tempStr);
-                this.currentFolderId = int.Parse(tempStr);
+                this.currentFolderId = long.Parse(tempStr);
             }
 
             if (queryStrings.Keys.Contains("SFolderId"))
@@ -98,6 +98,12 @@ namespace Jalteto
         }
 
 
+
+        protected override void OnRemovedFromJournal(JournalEntryRemovedEventArgs e)
+        {
+            BackgroundAudioPlayer.Instance.PlayStateChanged -= Instance_PlayStateChanged;
+            base.OnRemovedFromJournal(e);
+        }
 
         // 当传出此页面时运行。
         protected override void OnNavigatingFrom(NavigatingCancelEventArgs e)
@@ -251,7 +257,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/pause.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = true;
-                    if (this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
@@ -277,7 +283,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/play.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = true;
-                    if (this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
@@ -303,7 +309,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/play.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = false;
-                    if (this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
@@ -322,7 +328,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/play.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = false;
-                    if (this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }

@@ -71,14 +71,16 @@ namespace Jalteto
       
 
         /// <summary>
-        /// Clears the App's media list on every navigation away; showCurrentImage and the flick
-        /// handler read that list, so it must be filled again before the page is next shown.
+        /// Clears the App's media list when the page is left by going back; showCurrentImage and
+        /// the flick handler read that list, so it must be filled again before the page is next
+        /// opened. Leaving the app keeps it for the return.
         /// </summary>
         protected override void OnNavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
             
             App app = Application.Current as App;
-            app.mediaList = null;
+            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
+                app.mediaList = null;
             this.SaveState(e);
             base.OnNavigatingFrom(e);
            
@@ -174,9 +176,9 @@ namespace Jalteto
             }
 
             WriteableBitmap writeImage = (WriteableBitmap)ParObject;
-            // The JPEG goes to a fixed temporary file in isolated storage, is handed to the media
-            // library, and the file is deleted afterwards.
-            string tempJPEG = "tempImage.jpg";
+            // The JPEG goes to a temporary file of this save's own in isolated storage, is handed
+            // to the media library, and the file is deleted afterwards.
+            string tempJPEG = "tempImage" + Guid.NewGuid().ToString("N") + ".jpg";
             using (IsolatedStorageFile myIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 //保存文件到isolateStore空间
@@ -422,7 +424,7 @@ namespace Jalteto
                 }
                 int nextIndex = currentIndex + 1;
                 App app = Application.Current as App;
-                if (nextIndex >= app.mediaList.Count) return;
+                if (app.mediaList == null || nextIndex >= app.mediaList.Count) return;
                 next();
             }
         }

@@ -54,7 +54,7 @@ namespace Utility.SystemInfoNotice
                 ((DependencyObject)applicationPage).SetValue(progressIndicatorProperty, progressIndicator);
                 ((DependencyObject)currentPage).SetValue(SystemTray.OpacityProperty, (object)0.9);
                 ((DependencyObject)currentPage).SetValue(SystemTray.BackgroundColorProperty, (object)Color.FromArgb(byte.MaxValue, (byte)0, (byte)0, (byte)0));
-                ((DependencyObject)currentPage).SetValue(SystemTray.ForegroundColorProperty, (object)Color.FromArgb((byte)0, byte.MaxValue, byte.MaxValue, byte.MaxValue));
+                ((DependencyObject)currentPage).SetValue(SystemTray.ForegroundColorProperty, (object)Color.FromArgb(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue));
             }
         }
 
@@ -104,6 +104,8 @@ namespace Utility.SystemInfoNotice
 
         private void StartTimer()
         {
+            // A timer already running is dropped first, so only one Tick handler updates the text.
+            StopTimer();
             if (_timer == null)
             {
                 _timer = new DispatcherTimer();

@@ -1,8 +1,9 @@
 /*
  * Shows the photos in the app-wide mediaList in a Pivot that holds a three-item window. The first
- * load adds the entries on either side of app.selectIndex and selects the middle one. Each time
- * the third item is loaded, the window advances: currentIndex goes up, the next photo is appended
- * and the first item is removed. alreadyViewLoaded carries the first load over to the first
+ * load adds the entries on either side of app.selectIndex, kept inside the list at its ends, and
+ * selects that photo; currentIndex is the window's middle. Each time the third item is loaded and
+ * a later photo exists, the window advances: currentIndex goes up, the next photo is appended and
+ * the first item is removed. skipPivotItem carries the first load over to the first
  * LoadedPivotItem event, so the event caused by the initial fill does not move the window.
  */
 using System;
@@ -18,10 +19,14 @@ namespace Jalteto
     {
 
         /// <summary>
+        /// Set at the end of the first load, so a later Loaded adds nothing.
+        /// </summary>
+        private bool alreadyViewLoaded;
+        /// <summary>
         /// Set at the end of the first load and cleared by the next LoadedPivotItem, which it tells
         /// to do nothing.
         /// </summary>
-        private bool alreadyViewLoaded;
+        private bool skipPivotItem;
         private int currentIndex;//默认当前选中的index
 
 
@@ -69,9 +74,11 @@ namespace Jalteto
                 App app = Application.Current as App;
                 currentIndex = app.selectIndex;
                 // For example, selectIndex 5 adds mediaList[4], [5] and [6], and SelectedIndex 1
-                // puts photo 5 in the middle. Any exception is shown and logged, and the page is
-                // still marked as loaded.
-                for (int i = currentIndex - 1; i <= currentIndex + 1; i++)
+                // puts photo 5 in the middle; the first photo adds [0], [1] and [2] and selects
+                // the first item. Any exception is shown and logged, and the page is still marked
+                // as loaded.
+                int first = Math.Max(0, Math.Min(currentIndex - 1, app.mediaList.Count - 3));
+                for (int i = first; i <= first + 2 && i < app.mediaList.Count; i++)
                 {
                     CARespFile file = app.mediaList[i];
                     this.browserImage.Items.Add(new PhotoModel()
@@ -80,7 +87,8 @@ namespace Jalteto
                     });
                 }
 
-                browserImage.SelectedIndex = 1;
+                browserImage.SelectedIndex = currentIndex - first;
+                currentIndex = first + 1;
             }
             catch(Exception ee)
             {
@@ -89,6 +97,7 @@ namespace Jalteto
             }
 
             alreadyViewLoaded = true;
+            skipPivotItem = true;
         }
 
 
@@ -109,9 +118,9 @@ namespace Jalteto
         private void browserImage_LoadedPivotItem(object sender, PivotItemEventArgs e)
         {
 
-            if (alreadyViewLoaded)
+            if (skipPivotItem)
             {
-                alreadyViewLoaded = false;
+                skipPivotItem = false;
                 return;
             }
            
@@ -124,11 +133,11 @@ namespace Jalteto
             else if (browserImage.SelectedIndex == 1)
             {
             }
-            else if (browserImage.SelectedIndex == 2)
+            else if (browserImage.SelectedIndex == 2 && currentIndex + 2 < app.mediaList.Count)
             {
                 // For example, currentIndex 5 becomes 6, mediaList[7] is appended, and removing
-                // the first item leaves photos 5, 6 and 7. Indexes 0 and 1 leave the window as it
-                // is.
+                // the first item leaves photos 5, 6 and 7. Indexes 0 and 1, and the last photo,
+                // leave the window as it is.
                 currentIndex++;
 
 
