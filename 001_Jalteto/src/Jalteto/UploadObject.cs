@@ -387,9 +387,12 @@ namespace Jalteto
             state = listFiles != null ? UploadState.UploadStateDone : UploadState.UploadStateError;
             if (listFiles != null)
             {
-                // 上传完成, 不再需要照片流
-                photoStream.Dispose();
-                photoStream = null;
+                // 上传完成, 不再需要照片流 (a reloaded upload has none)
+                if (photoStream != null)
+                {
+                    photoStream.Dispose();
+                    photoStream = null;
+                }
                 if (OnUploadFinish != null)
                 {
                     OnUploadFinish();
