@@ -121,6 +121,8 @@ namespace Jalteto.Tests
             Until(UploadState.UploadStateDone, () =>
             {
                 Upload(photo);
+                // Apart by a few milliseconds, as photos the user takes are: names come from the time.
+                Thread.Sleep(3);
                 second = Upload(Photo());
             }, 2);
             Assert.Equal(new[] { UploadState.UploadStateUploading, UploadState.UploadStateWaiting, UploadState.UploadStateDone,
