@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CloudAPI_Task;
@@ -84,18 +83,6 @@ namespace Jalteto.Tests
             return added;
         }
 
-        private static TcpListener Silent()
-        {
-            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
-            return silent;
-        }
-
-        private static string UrlOf(TcpListener listener)
-        {
-            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
         [Fact]
         public void CameraAndLibraryPhotosAreUploadedToThePhotoFolderInTheBackground()
         {
@@ -168,9 +155,9 @@ namespace Jalteto.Tests
         [Fact]
         public void AFailedTransferEndsInErrorAndDropsTheCachedCopy()
         {
-            TcpListener closed = Silent();
+            TcpListener closed = TestCloud.Silent();
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
-            Environment.SetEnvironmentVariable("CLOUD_API_URL", UrlOf(closed));
+            Environment.SetEnvironmentVariable("CLOUD_API_URL", TestCloud.UrlOf(closed));
             closed.Stop();
             try
             {
@@ -193,9 +180,9 @@ namespace Jalteto.Tests
         public void AReloadedQueueIsSettledRestartedAndCanLoseAnItem()
         {
             // Uploads that never finish: the server takes them and says nothing.
-            TcpListener silent = Silent();
+            TcpListener silent = TestCloud.Silent();
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
-            Environment.SetEnvironmentVariable("CLOUD_API_URL", UrlOf(silent));
+            Environment.SetEnvironmentVariable("CLOUD_API_URL", TestCloud.UrlOf(silent));
             List<UploadPhotoObject> added = AddPhotos(6, out UploadState[] states, out int running);
             Environment.SetEnvironmentVariable("CLOUD_API_URL", serverUrl);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CloudAPI_Task;
@@ -139,9 +138,8 @@ namespace Jalteto.Tests
                 UploadObject upload = Start(UploadState.UploadStateError);
                 network.CutAfter = -1;
 
-                TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-                closed.Start();
-                Environment.SetEnvironmentVariable("CLOUD_API_URL", "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+                TcpListener closed = TestCloud.Silent();
+                Environment.SetEnvironmentVariable("CLOUD_API_URL", TestCloud.UrlOf(closed));
                 closed.Stop();
                 Until(UploadState.UploadStateError, () => uploads.ResumeUpload(upload));
                 Environment.SetEnvironmentVariable("CLOUD_API_URL", network.Url);

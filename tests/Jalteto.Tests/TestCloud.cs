@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows;
 using CloudAPI_Task;
@@ -35,6 +37,22 @@ namespace Jalteto.Tests
         public static Drive Drive
         {
             get { return Server.DriveOf(Login); }
+        }
+
+        /// <summary>
+        /// A listener on a free port of 127.0.0.1 that takes connections and answers nothing;
+        /// stopped, its address refuses them.
+        /// </summary>
+        public static TcpListener Silent()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            return silent;
+        }
+
+        public static string UrlOf(TcpListener listener)
+        {
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
         /// <summary>

@@ -64,10 +64,7 @@ namespace Jalteto
         public object UploadPhotoStream(PhotoResult e)
         {
             var uploadObj = new UploadObject(e);
-            uploadObj.OnUploadStateChanged += new UploadObject.UploadStateChanged(this.OnUploadStateChanged);
-            uploadObj.OnUploadProgress += new UploadObject.UploadProgress(this.OnUploadProgress);
-            uploadObj.OnUploadFinish += new UploadObject.UploadFinish(this.OnUploadFinish);
-            uploadObj.OnUploadError += new UploadObject.UploadError(this.OnUploadError);
+            AddUploadHandlers(uploadObj);
 
             uploadObjectList.Add(uploadObj);
             
@@ -160,10 +157,7 @@ namespace Jalteto
                     foreach (UploadSaveObject obj in uploadSaveList)
                     {
                         UploadObject uploadObj = new UploadObject();
-                        uploadObj.OnUploadStateChanged += new UploadObject.UploadStateChanged(this.OnUploadStateChanged);
-                        uploadObj.OnUploadProgress += new UploadObject.UploadProgress(this.OnUploadProgress);
-                        uploadObj.OnUploadFinish += new UploadObject.UploadFinish(this.OnUploadFinish);
-                        uploadObj.OnUploadError += new UploadObject.UploadError(this.OnUploadError);
+                        AddUploadHandlers(uploadObj);
                         uploadObj.uploadFileId = obj.uploadFileId;
                         uploadObj.state = obj.state;
                         uploadObj.originalFileName = obj.originalFileName;
@@ -190,6 +184,15 @@ namespace Jalteto
         #endregion 
 
         #region private variable 
+
+        // 新建或重新加载的上传对象都向管理器报告
+        private void AddUploadHandlers(UploadObject uploadObj)
+        {
+            uploadObj.OnUploadStateChanged += new UploadObject.UploadStateChanged(this.OnUploadStateChanged);
+            uploadObj.OnUploadProgress += new UploadObject.UploadProgress(this.OnUploadProgress);
+            uploadObj.OnUploadFinish += new UploadObject.UploadFinish(this.OnUploadFinish);
+            uploadObj.OnUploadError += new UploadObject.UploadError(this.OnUploadError);
+        }
 
         private void OnUploadStateChanged(UploadState state)
         {
