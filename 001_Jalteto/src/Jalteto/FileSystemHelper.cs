@@ -127,13 +127,9 @@ namespace Jalteto
 
         private static void loadMediaTypeOnThread()
         {
-            string medialTypelocation = "Resource/file/mediaType.xml";
-            XElement elem = XElement.Load(medialTypelocation);
+            XElement elem = XElement.Load("Resource/file/mediaType.xml");
             // Built apart and swapped in whole, so lookups on other threads never see it half filled.
             Dictionary<string, string> dictMediaType = new Dictionary<string, string>();
-
-            elem.Elements("type");
-            elem.Element("type");
 
             // Expected layout: type elements whose value attribute is the media type number and
             // whose text is a comma-separated extension list.
@@ -145,10 +141,9 @@ namespace Jalteto
                 {
                     try
                     {
-                        string m = mt.Value.Trim();
                         // Only the whole text is trimmed, so in "jpg, png" the second key keeps
                         // its leading space.
-                        string[] filetypelist = m.Split(',');
+                        string[] filetypelist = mt.Value.Trim().Split(',');
                         foreach (string ext in filetypelist)
                         {
                             // A duplicate extension within the file makes Add throw; the catch logs
@@ -251,10 +246,10 @@ namespace Jalteto
         }
         public String getFolderFileListSavePath(long folderId, SystemFolderId systemFolderId)
         {
-            // Every system folder id above -10000 is written under the Root name, so only ids at
-            // or below -10000 keep their own name; e.g. folder 7 is saved as
+            // Every system folder id above VirtualBegin is written under the Root name, so only ids
+            // at or below it keep their own name; e.g. folder 7 is saved as
             // "Sys_SystemFolderId_Root_folder_7.xml".
-            if ((int)systemFolderId > -10000)
+            if (systemFolderId > SystemFolderId.SystemFolderId_VirtualBegin)
             {
                 systemFolderId = SystemFolderId.SystemFolderId_Root;
             }
@@ -289,16 +284,16 @@ namespace Jalteto
                 string savePath = getFileParentIndexSavePath();
 
                 Utility.SerializationHelper.DictionarySerializer<long, long>
-                    ds2 = Utility.SerializationHelper.DictionarySerializer<long, long>.LoadXML(savePath);
+                    ds = Utility.SerializationHelper.DictionarySerializer<long, long>.LoadXML(savePath);
                 // A null result from LoadXML, such as when nothing has been saved yet, starts an
                 // empty index.
-                if (ds2 == null)
+                if (ds == null)
                 {
                     g_dictFileParentIndex = new Dictionary<long, long>();
                 }
                 else
                 {
-                    g_dictFileParentIndex = ds2.Dictionary;
+                    g_dictFileParentIndex = ds.Dictionary;
                 }
             }
             return g_dictFileParentIndex;
@@ -311,8 +306,8 @@ namespace Jalteto
             {
                 return dictFileParentIndex[fileId];
             }
-            // -11 is returned for a file that has no entry.
-            return -11;
+            // The files root is returned for a file that has no entry.
+            return (long)SystemFolderId.SystemFolderId_Files;
         }
 
         public long fileParentIndex(long fileId)
@@ -339,8 +334,8 @@ namespace Jalteto
 
         public static void fileParentIndexSaveFileId(long fileId, long parentFolderId)
         {
-            // Parent ids at or below -10000 are neither recorded nor written.
-            if (parentFolderId > -10000)
+            // Parent ids at or below VirtualBegin are neither recorded nor written.
+            if (parentFolderId > (long)SystemFolderId.SystemFolderId_VirtualBegin)
             {
                 Dictionary<long, long> dictFileIndex = getFileParentIndex();
                 // Remove then Add overwrites an earlier parent, so a file keeps only its latest

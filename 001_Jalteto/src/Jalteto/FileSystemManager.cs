@@ -1,4 +1,3 @@
-using CloudAPI_Task;
 namespace Jalteto
 {
 	using System;
@@ -82,7 +81,7 @@ namespace Jalteto
 			CATaskListFiles cATaskListFiles = (CATaskListFiles)CloudAPI.CreateInstance().listFiles(cAReqListFile);
 			cATaskListFiles.RequestHttp();
 			cATaskListFiles.OnListFilesResponse += new CATaskListFiles.ListFilesResponse(this.OnListFilesResponse);
-			this.setSearchTask(cATaskListFiles, (long)((int)systemFolderId));
+			this.setSearchTask(cATaskListFiles, (long)systemFolderId);
 			return cATaskListFiles;
 		}
 
@@ -95,7 +94,7 @@ namespace Jalteto
 		{
 			CAReqListFile cAReqListFile = new CAReqListFile();
 			cAReqListFile.folderId = folderId;
-			cAReqListFile.recursive = (((int)systemFolderId < -10000) ? RecursiveFlag.Recursive_YES : RecursiveFlag.Recursive_NO);
+			cAReqListFile.recursive = ((systemFolderId < SystemFolderId.SystemFolderId_VirtualBegin) ? RecursiveFlag.Recursive_YES : RecursiveFlag.Recursive_NO);
 			cAReqListFile.fileType = FileType.FileType_File;
 			cAReqListFile.iconOption = IconOption.IconOption_Small | IconOption.IconOption_Large;
 			cAReqListFile.mediaType = mediaType;
@@ -107,12 +106,12 @@ namespace Jalteto
 
 		public string longliveUploadFolderName()
 		{
-			string text = UserDeviceInfo.GetDeviceName();
-			if (string.IsNullOrEmpty(text))
+			string deviceName = UserDeviceInfo.GetDeviceName();
+			if (string.IsNullOrEmpty(deviceName))
 			{
-				text = "WindowsPhone";
+				deviceName = "WindowsPhone";
 			}
-			return string.Format("{0}相册", text);
+			return string.Format("{0}相册", deviceName);
 		}
 
 		public object createPhotoFolder(string folderPathName, long systemFolderId)
@@ -138,17 +137,17 @@ namespace Jalteto
 
 		public bool deleteFiles(IList<CARespFile> fileList)
 		{
-			foreach (CARespFile current in fileList)
+			foreach (CARespFile file in fileList)
 			{
-				if (current.isFile)
+				if (file.isFile)
 				{
-					CATaskDeleteFile cATaskDeleteFile = (CATaskDeleteFile)CloudAPI.CreateInstance().deleteFile(current.fileId);
+					CATaskDeleteFile cATaskDeleteFile = (CATaskDeleteFile)CloudAPI.CreateInstance().deleteFile(file.fileId);
 					cATaskDeleteFile.OnDeleteFileResponse += new CATaskDeleteFile.DeleteFileResponse(this.OnRemoveFileResponse);
 					cATaskDeleteFile.RequestHttp();
 				}
 				else
 				{
-					CATaskDeleteFolder cATaskDeleteFolder = (CATaskDeleteFolder)CloudAPI.CreateInstance().deleteFolder(current.fileId);
+					CATaskDeleteFolder cATaskDeleteFolder = (CATaskDeleteFolder)CloudAPI.CreateInstance().deleteFolder(file.fileId);
 					cATaskDeleteFolder.OnDeleteFolderResponse += new CATaskDeleteFolder.DeleteFolderResponse(this.OnRemoveFileResponse);
 					cATaskDeleteFolder.RequestHttp();
 				}
@@ -215,26 +214,26 @@ namespace Jalteto
 			{
 				return false;
 			}
-			foreach (CARespFile current in this._helper.copyCutFileList)
+			foreach (CARespFile file in this._helper.copyCutFileList)
 			{
 				if (this._helper.copyCutIsCutOperation)
 				{
-					if (current.isFile)
+					if (file.isFile)
 					{
-						CATaskMoveFile cATaskMoveFile = (CATaskMoveFile)CloudAPI.CreateInstance().moveFile(current.fileId, folderId, string.Empty);
+						CATaskMoveFile cATaskMoveFile = (CATaskMoveFile)CloudAPI.CreateInstance().moveFile(file.fileId, folderId, string.Empty);
 						cATaskMoveFile.OnMoveFileResponse += new CATaskMoveFile.MoveFileResponse(this.OnMoveFileResponse);
 						cATaskMoveFile.RequestHttp();
 					}
 					else
 					{
-						CATaskMoveFolder cATaskMoveFolder = (CATaskMoveFolder)CloudAPI.CreateInstance().moveFolder(current.fileId, folderId, string.Empty);
+						CATaskMoveFolder cATaskMoveFolder = (CATaskMoveFolder)CloudAPI.CreateInstance().moveFolder(file.fileId, folderId, string.Empty);
 						cATaskMoveFolder.OnMoveFolderResponse += new CATaskMoveFolder.MoveFolderResponse(this.OnMoveFileResponse);
 						cATaskMoveFolder.RequestHttp();
 					}
 				}
 				else
 				{
-					CATaskCopyFile cATaskCopyFile = (CATaskCopyFile)CloudAPI.CreateInstance().copyFile(current.fileId, folderId, string.Empty);
+					CATaskCopyFile cATaskCopyFile = (CATaskCopyFile)CloudAPI.CreateInstance().copyFile(file.fileId, folderId, string.Empty);
 					cATaskCopyFile.RequestHttp();
 				}
 			}
@@ -245,12 +244,12 @@ namespace Jalteto
 
 		public long longLiveFolderId(string folderPathName, long systemFolderId, bool forceCreate)
 		{
-			long num = this._helper.longLiveFolderId(folderPathName, systemFolderId);
-			if (num == -1L)
+			long folderId = this._helper.longLiveFolderId(folderPathName, systemFolderId);
+			if (folderId == -1)
 			{
-				num = systemFolderId;
+				folderId = systemFolderId;
 			}
-			return num;
+			return folderId;
 		}
 
 		public Image getIconWithFile(CARespFile file, long systemFolderId)
@@ -266,20 +265,18 @@ namespace Jalteto
 			string result = null;
 			if (file.isFile)
 			{
-				string text = System.IO.Path.GetExtension(file.fileName);
-				if (text.Length > 0)
+				string extension = System.IO.Path.GetExtension(file.fileName);
+				if (extension.Length > 0)
 				{
-					text = text.Substring(1).ToLower();
-					if (this._helper.isContainsMediaByName(text))
+					extension = extension.Substring(1).ToLower();
+					if (this._helper.isContainsMediaByName(extension))
 					{
-						text = "../Resource/image/icon/icon_" + text + ".png";
-						result = text;
+						result = "../Resource/image/icon/icon_" + extension + ".png";
 					}
 				}
 				if (result == null)
 				{
-					MediaType mediaType = this.getFileMediaType(file);
-					switch (mediaType)
+					switch (this.getFileMediaType(file))
 					{
 					case MediaType.MediaType_Image:
 						result = "../Resource/image/icon/icon_image.png";
@@ -304,9 +301,8 @@ namespace Jalteto
 			}
 			else
 			{
-				SystemFolderId systemFolderId2 = (SystemFolderId)((file.fileId < 0L) ? file.fileId : systemFolderId);
-				MediaType mediaType2 = this.getMediaTypeWithSystemFolder(systemFolderId2);
-				switch (mediaType2)
+				SystemFolderId folderSystemId = (SystemFolderId)((file.fileId < 0) ? file.fileId : systemFolderId);
+				switch (this.getMediaTypeWithSystemFolder(folderSystemId))
 				{
 				case MediaType.MediaType_Image:
 					result = "../Resource/image/icon/icon_folder_image.png";
@@ -321,7 +317,7 @@ namespace Jalteto
 					result = "../Resource/image/icon/icon_folder_document.png";
 					break;
 				default:
-					if (file.fileId == 0L)
+					if (file.fileId == 0)
 					{
 						result = "../Resource/image/icon/icon_folder_sync.png";
 					}
@@ -371,9 +367,9 @@ namespace Jalteto
 
 		public bool canDeleteFiles(IList<CARespFile> fileList)
 		{
-			foreach (CARespFile current in fileList)
+			foreach (CARespFile file in fileList)
 			{
-				if (current.fileId <= 0L)
+				if (file.fileId <= 0)
 				{
 					return false;
 				}
@@ -383,7 +379,7 @@ namespace Jalteto
 
 		public bool canRenameFile(CARespFile file)
 		{
-			return file.fileId > 0L;
+			return file.fileId > 0;
 		}
 
 		public bool canCutFiles(IList<CARespFile> fileList)
@@ -392,9 +388,9 @@ namespace Jalteto
 			{
 				return false;
 			}
-			foreach (CARespFile current in fileList)
+			foreach (CARespFile file in fileList)
 			{
-				if (current.fileId <= 0L)
+				if (file.fileId <= 0)
 				{
 					return false;
 				}
@@ -404,9 +400,9 @@ namespace Jalteto
 
 		public bool canShareFiles(IList<CARespFile> fileList)
 		{
-			foreach (CARespFile current in fileList)
+			foreach (CARespFile file in fileList)
 			{
-				if (!current.isFile)
+				if (!file.isFile)
 				{
 					return false;
 				}
@@ -416,9 +412,9 @@ namespace Jalteto
 
 		public bool canCopyFiles(IList<CARespFile> fileList)
 		{
-			foreach (CARespFile current in fileList)
+			foreach (CARespFile file in fileList)
 			{
-				if (!current.isFile)
+				if (!file.isFile)
 				{
 					return false;
 				}
@@ -445,12 +441,12 @@ namespace Jalteto
 
 		private void setSearchTask(object task, Dictionary<string, long> userInfo)
 		{
-			this.dictSearchIndex.Add((long)task.GetHashCode(), userInfo);
+			this.dictSearchIndex.Add(task.GetHashCode(), userInfo);
 		}
 
 		public void OnListFilesResponse(object sender, long folderId, CARespListFiles listFiles, Exception error)
 		{
-			long hashCode = (long)sender.GetHashCode();
+			long hashCode = sender.GetHashCode();
 			IDictionary<string, long> dictionary = this.dictSearchIndex[hashCode];
 			SystemFolderId systemFolderId = (SystemFolderId)dictionary["folderId"];
 			this.dictSearchIndex.Remove(hashCode);
@@ -462,7 +458,7 @@ namespace Jalteto
 
 		public void OnCreateFolderResponse(object sender, string relativePath, CARespFile folder, long destParentFolderId, Exception error)
 		{
-			long hashCode = (long)sender.GetHashCode();
+			long hashCode = sender.GetHashCode();
 			this.dictSearchIndex.Remove(hashCode);
 			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
 			if (error == null && this.OnAddFileNotification != null)
@@ -473,26 +469,26 @@ namespace Jalteto
 
 		public void OnRemoveFileResponse(object sender, long fileId, Exception error)
 		{
-			long hashCode = (long)sender.GetHashCode();
+			long hashCode = sender.GetHashCode();
 			this.dictSearchIndex.Remove(hashCode);
 			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
-			long num = this._helper.fileParentIndex(fileId);
+			long parentFolderId = this._helper.fileParentIndex(fileId);
 			if (error == null && this.OnRemoveFileNotification != null)
 			{
-				this.OnRemoveFileNotification(fileId, num, systemFolderId);
+				this.OnRemoveFileNotification(fileId, parentFolderId, systemFolderId);
 			}
 		}
 
 		public void OnMoveFileResponse(object sender, CARespFile file, long fileId, long destParentFolderId, Exception error)
 		{
-			long hashCode = (long)sender.GetHashCode();
+			long hashCode = sender.GetHashCode();
 			this.dictSearchIndex.Remove(hashCode);
 			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
 			if (error == null)
 			{
 				if (this.OnRemoveFileNotification != null)
 				{
-					this.OnRemoveFileNotification(fileId, 0L, systemFolderId);
+					this.OnRemoveFileNotification(fileId, 0, systemFolderId);
 				}
 				if (this.OnAddFileNotification != null)
 				{
@@ -503,7 +499,7 @@ namespace Jalteto
 
 		public void OnRenameFileResponse(object sender, CARespFile file, long fileId, Exception error)
 		{
-			long hashCode = (long)sender.GetHashCode();
+			long hashCode = sender.GetHashCode();
 			this.dictSearchIndex.Remove(hashCode);
 			SystemFolderId systemFolderId = SystemFolderId.SystemFolderId_Files;
 			if (error == null && this.OnRenameFileNotification != null)

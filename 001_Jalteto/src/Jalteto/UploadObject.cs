@@ -81,7 +81,7 @@ namespace Jalteto
             fileDate = DateTime.Now;
             fileName = PickImageUpload.uploadFileNameFromDate(DateTime.Now, "jpg");
             state = UploadState.UploadStatePause;
-            parentFolderId = FileSystemManager.CreateInstance().longLiveFolderId(FileSystemManager.CreateInstance().longliveUploadFolderName(), -12, false); 
+            parentFolderId = FileSystemManager.CreateInstance().longLiveFolderId(FileSystemManager.CreateInstance().longliveUploadFolderName(), (long)SystemFolderId.SystemFolderId_New_Image, false); 
         }
 
         //********调用API部分
@@ -193,7 +193,7 @@ namespace Jalteto
         public void createPhotoFolder()
         {
             isUploading = true;
-            CATaskCreateFolder task = (CATaskCreateFolder)FileSystemManager.CreateInstance().createPhotoFolder(FileSystemManager.CreateInstance().longliveUploadFolderName(), -12);
+            CATaskCreateFolder task = (CATaskCreateFolder)FileSystemManager.CreateInstance().createPhotoFolder(FileSystemManager.CreateInstance().longliveUploadFolderName(), (long)SystemFolderId.SystemFolderId_New_Image);
             task.OnCreateFolderResponse += OnCreatePhotoFolderResponse;
             task.RequestHttp();
             this.task = task;
@@ -224,7 +224,7 @@ namespace Jalteto
             {
                 parentFolderId = uploadFile.parentFolderId =
                 FileSystemManager.CreateInstance().longLiveFolderId(
-                FileSystemManager.CreateInstance().longliveUploadFolderName(), -12, false); 
+                FileSystemManager.CreateInstance().longliveUploadFolderName(), (long)SystemFolderId.SystemFolderId_New_Image, false); 
             }
             else
             {

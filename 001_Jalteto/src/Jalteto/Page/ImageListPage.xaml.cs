@@ -45,7 +45,7 @@ namespace Jalteto
             {
                 return;
             }
-            CATaskListMediaFiles folderTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles(-11,
+            CATaskListMediaFiles folderTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles((long)SystemFolderId.SystemFolderId_Files,
                 MediaType.MediaType_Image, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
             // The handler is attached before RequestHttp so the response can't arrive unobserved.
             folderTask.OnMediaListFilesResponse += OnMediaListFilesResponse;

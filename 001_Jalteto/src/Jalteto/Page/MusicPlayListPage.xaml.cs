@@ -48,7 +48,7 @@ namespace Jalteto
             if (alreadyViewLoaded)
             { return; }
 
-            CATaskListMediaFiles tempTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles(-11, MediaType.MediaType_Music, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
+            CATaskListMediaFiles tempTask = (CATaskListMediaFiles)FileSystemManager.CreateInstance().listMediaFiles((long)SystemFolderId.SystemFolderId_Files, MediaType.MediaType_Music, SystemFolderId.SystemFolderId_SearchMusic, true, 5000, 1);
             tempTask.OnMediaListFilesResponse += OnMediaListFilesResponse;
             tempTask.RequestHttp();
 
