@@ -259,9 +259,7 @@ namespace CloudAPI_Task
         /// </summary>
         public static string getNetworkAccessMode()
         {
-            NetworkInterfaceType dt = NetworkInterface.NetworkInterfaceType;
-            NetworkInterfaceType type = dt;
-            switch (type)
+            switch (NetworkInterface.NetworkInterfaceType)
             {
                 case NetworkInterfaceType.MobileBroadbandCdma: //网络状态为 蜂窝网络,CDMA
                     return "CDMA1x";

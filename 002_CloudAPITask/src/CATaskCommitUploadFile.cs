@@ -9,7 +9,7 @@ namespace CloudAPI_Task
 {
     public class CATaskCommitUploadFile : CloudAPITask
     {
-        public delegate void CommitUploadFileResponse(CARespFile listFiles);
+        public delegate void CommitUploadFileResponse(CARespFile file);
         public CommitUploadFileResponse OnCommitUploadFileResponse;
 
         #region public override
@@ -50,9 +50,9 @@ namespace CloudAPI_Task
                 myFile.fileId = Int64.Parse(element.Element("id").Value);
                 myFile.isFile = true;
                 myFile.fileName = element.Element("name").Value;
-                DateTime x;
-                DateTime.TryParse(element.Element("createDate").Value, out x);
-                myFile.createDate = x;
+                DateTime createDate;
+                DateTime.TryParse(element.Element("createDate").Value, out createDate);
+                myFile.createDate = createDate;
                 myFile.md5 = element.Element("md5").Value;
                 myFile.fileSize = Convert.ToInt64(element.Element("size").Value);
                 myFile.rev = Convert.ToInt64(element.Element("rev").Value);

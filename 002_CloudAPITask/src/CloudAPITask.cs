@@ -282,7 +282,7 @@ namespace CloudAPI_Task
             {
                 foreach (string key in headers.Keys)
                 {
-                    string value = (string)headers[key];
+                    string value = headers[key];
                     webClient.Headers[key] = value;
                 }
             }

@@ -35,8 +35,7 @@ namespace Jalteto
         }
 
         private static string ExceptionLogPath() {
-            var ExceptionS = "/ExceptionLog.xml";
-            return ExceptionS;
+            return "/ExceptionLog.xml";
         }
 
         public void setExceptionLog(string errorInfo)

@@ -249,10 +249,9 @@ namespace Jalteto
 
             if (this.requestHeaders != null)
             {
-                foreach (string text in this.requestHeaders.Keys)
+                foreach (string header in this.requestHeaders.Keys)
                 {
-                    string value = this.requestHeaders[text];
-                    this.request.Headers[text] = value;
+                    this.request.Headers[header] = this.requestHeaders[header];
                 }
             }
             return this.request;
@@ -284,7 +283,7 @@ namespace Jalteto
                         //理论上，这个是不会存在的，为什么呢？任务完成，
                         //背景下载就会退出了，所以onTransferProgressChanged永远不会被执行了！
                         //但是由于.net架构的原因有可能会执行，所以这里还是作了对应。
-                        if ((transfer.StatusCode == 200L) || (transfer.StatusCode == 206L))
+                        if ((transfer.StatusCode == 200) || (transfer.StatusCode == 206))
                         {
                             if (this.OnDidFinishSelector != null)
                                 this.OnDidFinishSelector(this, true, transfer.TransferError);
@@ -299,16 +298,14 @@ namespace Jalteto
                     }
                 case TransferStatus.Transferring:
                     {
-                        long totalBytesRead = 0;
-                        totalBytesRead = transfer.BytesReceived;
-                        totalBytesRead = transfer.BytesSent;
+                        long bytesSent = transfer.BytesSent;
 
                         // BytesSent counts the whole transfer; only what is new since the last event is added.
-                        APIUtil.uploadDataflow += totalBytesRead - this.countedBytesSent;
-                        this.countedBytesSent = totalBytesRead;
+                        APIUtil.uploadDataflow += bytesSent - this.countedBytesSent;
+                        this.countedBytesSent = bytesSent;
 
                         if (this.OnDidFinishLoadingSelector != null)
-                            this.OnDidFinishLoadingSelector(this, transfer.BytesSent); ;
+                            this.OnDidFinishLoadingSelector(this, transfer.BytesSent);
 
                         break;
                     }

@@ -276,7 +276,7 @@ namespace Jalteto
         //--- 上传过程
         public void OnUploadFileProgressChanged(object sender, long size)
         {
-            double progress = (double)(size) / (double)fileSize;
+            double progress = (double)size / fileSize;
             if (progress == 1)//最后一个progress是1，并且没有调用OnUploadFileDataResponse(bool result)，导致NewPhotoPage中的进度一直无法进行完整的显示
             {
                 progress = 0.99;
@@ -381,11 +381,11 @@ namespace Jalteto
             
         }
 
-        public void OnCommitUploadFileResponse(CARespFile listFiles)
+        public void OnCommitUploadFileResponse(CARespFile file)
         {
             isUploading = false;
-            state = listFiles != null ? UploadState.UploadStateDone : UploadState.UploadStateError;
-            if (listFiles != null)
+            state = file != null ? UploadState.UploadStateDone : UploadState.UploadStateError;
+            if (file != null)
             {
                 // 上传完成, 不再需要照片流 (a reloaded upload has none)
                 if (photoStream != null)

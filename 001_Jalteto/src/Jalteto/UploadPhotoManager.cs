@@ -208,7 +208,7 @@ namespace Jalteto
             string folderName = FileSystemManager.CreateInstance().longliveUploadFolderName();
             var task = new CATaskCreateFolder();
             task.paramDictonary = new Dictionary<string, string>()
-            {   { "parentFolderId", Convert.ToString(-12L)}, 
+            {   { "parentFolderId", Convert.ToString((long)SystemFolderId.SystemFolderId_New_Image)}, 
                 { "folderName", folderName }, { "relativePath", "" }
                  
             };
@@ -241,21 +241,21 @@ namespace Jalteto
         {
 
             DateTime dateTime = DateTime.Now;
-            var photoOject = new UploadPhotoObject();
+            var photoObject = new UploadPhotoObject();
             // The timestamp doubles as the queue key: its ticks become uploadFileId, which
             // StartUploadPhoto uses as the request tag so the callbacks can find this object.
-            photoOject.uploadFileId = dateTime.Ticks;
-            photoOject.state = UploadState.UploadStateWaiting;
-            photoOject.fileURL = e.Name;
+            photoObject.uploadFileId = dateTime.Ticks;
+            photoObject.state = UploadState.UploadStateWaiting;
+            photoObject.fileURL = e.Name;
             Stream image = e.GetImage();
-            photoOject.fileSize = (long)image.Length;
-            photoOject.fileDate = dateTime;
-            photoOject.fileName = PickImageUpload.uploadFileNameFromDate(dateTime, "jpg");
+            photoObject.fileSize = image.Length;
+            photoObject.fileDate = dateTime;
+            photoObject.fileName = PickImageUpload.uploadFileNameFromDate(dateTime, "jpg");
             // Hashes the library stream directly, while UploadPhotoStream hashes the saved copy;
             // the MD5 is sent as Edrive-FileMD5 and also names the response file.
-            photoOject.fileMD5 = Util.ExcuteStreamMD5Encrypt(image);
+            photoObject.fileMD5 = Util.ExcuteStreamMD5Encrypt(image);
             var sf = IsolatedStorageFile.GetUserStoreForApplication();
-            string inputfile = string.Format("{0}{1}", savePhotoDirectory(), photoOject.fileName);
+            string inputfile = string.Format("{0}{1}", savePhotoDirectory(), photoObject.fileName);
             // If a file already sits at this cache path, it is kept as it is and the new image is
             // not written.
             if (!sf.FileExists(inputfile))
@@ -263,22 +263,22 @@ namespace Jalteto
                 Util.moveFile(inputfile, image);
             }
             image.Close();
-            photoOject.saveFilePath = inputfile;
-            BeginUploadPhoto(photoOject);
-            return photoOject;
+            photoObject.saveFilePath = inputfile;
+            BeginUploadPhoto(photoObject);
+            return photoObject;
         }
         public Object UploadPhotoStream(PhotoResult e)
         {
             DateTime dateTime = DateTime.Now;
-            var photoOject = new UploadPhotoObject();
-            photoOject.uploadFileId = dateTime.Ticks;
-            photoOject.state = UploadState.UploadStateWaiting;
-            photoOject.fileURL = e.OriginalFileName;
-            photoOject.fileSize = (long)e.ChosenPhoto.Length;
-            photoOject.fileDate = dateTime;
-            photoOject.fileName = PickImageUpload.uploadFileNameFromDate(dateTime, "jpg");
+            var photoObject = new UploadPhotoObject();
+            photoObject.uploadFileId = dateTime.Ticks;
+            photoObject.state = UploadState.UploadStateWaiting;
+            photoObject.fileURL = e.OriginalFileName;
+            photoObject.fileSize = e.ChosenPhoto.Length;
+            photoObject.fileDate = dateTime;
+            photoObject.fileName = PickImageUpload.uploadFileNameFromDate(dateTime, "jpg");
             var sf = IsolatedStorageFile.GetUserStoreForApplication();
-            string inputFile = string.Format("{0}{1}", savePhotoDirectory(), photoOject.fileName);
+            string inputFile = string.Format("{0}{1}", savePhotoDirectory(), photoObject.fileName);
             if (!sf.FileExists(inputFile))
             {
                 Util.moveFile(inputFile, e.ChosenPhoto);
@@ -286,12 +286,12 @@ namespace Jalteto
             // The hash is taken from the copy in isolated storage, which is the same file
             // StartUploadPhoto sends.
             Stream stream = sf.OpenFile(inputFile, FileMode.Open, FileAccess.Read);
-            photoOject.fileMD5 = Util.ExcuteStreamMD5Encrypt(stream);
+            photoObject.fileMD5 = Util.ExcuteStreamMD5Encrypt(stream);
             stream.Close();
 
-            photoOject.saveFilePath = inputFile;
-            BeginUploadPhoto(photoOject);
-            return photoOject;
+            photoObject.saveFilePath = inputFile;
+            BeginUploadPhoto(photoObject);
+            return photoObject;
         }
 
 
@@ -414,7 +414,7 @@ namespace Jalteto
                     photoObject.state = UploadState.UploadStateUploading;
                     // Fraction of the file sent: 512,000 of 2,048,000 bytes gives 0.25. A fileSize
                     // of 0 makes this double division give infinity or NaN.
-                    photoObject.current = (double)progress / (double)photoObject.fileSize;
+                    photoObject.current = (double)progress / photoObject.fileSize;
                     if (OnUploadPhotoProgress != null)
                     {
                         OnUploadPhotoProgress(photoObject);

@@ -39,14 +39,14 @@ namespace Jalteto
 
             Utility.IsolatedHelper.IsoFileHelper.DirectoryExists(rootPath);
 
-            var s = Path.Combine(rootPath, "UserSettings.xml");
+            var settingsPath = Path.Combine(rootPath, "UserSettings.xml");
 
             XmlSerializer serializer = new XmlSerializer(typeof(UserSettings));
             using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // FileMode.Create truncates an existing file, so each save fully replaces the
                 // previous settings.
-                using (IsolatedStorageFileStream file = appStorage.OpenFile(s, FileMode.Create))
+                using (IsolatedStorageFileStream file = appStorage.OpenFile(settingsPath, FileMode.Create))
                 {
                     StreamWriter writer = new StreamWriter(file);
 
@@ -60,15 +60,15 @@ namespace Jalteto
             UserSettings _userSettings = null;
             String userId = UserManager.CreateInstance().getLoginName();
             String rootPath = string.Format(@"\{0}", userId);
-            var s = Path.Combine(rootPath, "UserSettings.xml");
+            var settingsPath = Path.Combine(rootPath, "UserSettings.xml");
            
             Utility.IsolatedHelper.IsoFileHelper.DirectoryExists(rootPath);
 
             IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
-            if (appStorage.FileExists(s))
+            if (appStorage.FileExists(settingsPath))
             {
-                using (IsolatedStorageFileStream file = appStorage.OpenFile(s, FileMode.Open))
+                using (IsolatedStorageFileStream file = appStorage.OpenFile(settingsPath, FileMode.Open))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(UserSettings));
                     StreamReader reader = new StreamReader(file);

@@ -104,12 +104,12 @@ namespace Jalteto
         /// <summary>
         /// 将文件流拷贝到用户存储进行保存
         /// </summary>
-        /// <param name="filePaht"></param>
+        /// <param name="filePath"></param>
         /// <param name="r_Stream"></param>
-        public static void moveFile(string filePaht, Stream r_Stream)
+        public static void moveFile(string filePath, Stream r_Stream)
         {
             using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
-            using (Stream stream = isoStore.OpenFile(filePaht, FileMode.Create, FileAccess.Write))
+            using (Stream stream = isoStore.OpenFile(filePath, FileMode.Create, FileAccess.Write))
             {
                 byte[] buffer = new byte[4096];
                 int readCount;
