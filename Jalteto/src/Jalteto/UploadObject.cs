@@ -175,6 +175,16 @@ namespace Jalteto
         }
 
         /// <summary>
+        /// 上传失败：停止并报告错误
+        /// </summary>
+        void uploadFailed(UploadErrorType error)
+        {
+            isUploading = false;
+            state = UploadState.UploadStateError;
+            OnUploadError(error);
+        }
+
+        /// <summary>
         /// 开始继续上传
         /// </summary>
         void ContinueUpload()
@@ -209,9 +219,7 @@ namespace Jalteto
         {
             if (stream == null)
             {
-                isUploading = false;
-                state = UploadState.UploadStateError;
-                OnUploadError(UploadErrorType.UploadErrorFileNotFound);
+                uploadFailed(UploadErrorType.UploadErrorFileNotFound);
                 return;
             }
             CAReqUploadFile uploadFile = new CAReqUploadFile();
@@ -248,9 +256,7 @@ namespace Jalteto
             }
             else
             {
-                isUploading = false;
-                state = UploadState.UploadStateError;
-                OnUploadError(UploadErrorType.UploadErrorCreateFold);
+                uploadFailed(UploadErrorType.UploadErrorCreateFold);
             }
             
             
@@ -264,9 +270,7 @@ namespace Jalteto
             }
             else
             {
-                isUploading = false;
-                state = UploadState.UploadStateError;
-                OnUploadError(UploadErrorType.UploadErrorCreateFile);
+                uploadFailed(UploadErrorType.UploadErrorCreateFile);
             }
             
         }
@@ -292,9 +296,7 @@ namespace Jalteto
             }
             else
             {
-                isUploading = false;
-                state = UploadState.UploadStateError;
-                OnUploadError(UploadErrorType.UploadErrorTimeout);
+                uploadFailed(UploadErrorType.UploadErrorTimeout);
             }
         }
 
@@ -347,9 +349,7 @@ namespace Jalteto
         {
             if (stream == null)
             {
-                isUploading = false;
-                state = UploadState.UploadStateError;
-                OnUploadError(UploadErrorType.UploadErrorFileNotFound);
+                uploadFailed(UploadErrorType.UploadErrorFileNotFound);
                 return;
             }
             CAReqUploadFileData reqUploadFileData = new CAReqUploadFileData();
@@ -374,9 +374,7 @@ namespace Jalteto
             }
             else
             {
-                isUploading = false;
-                state = UploadState.UploadStateError;
-                OnUploadError(UploadErrorType.UploadErrorWriteFile);
+                uploadFailed(UploadErrorType.UploadErrorWriteFile);
             }
             
         }
