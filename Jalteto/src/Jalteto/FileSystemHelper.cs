@@ -62,9 +62,9 @@ namespace Jalteto
             {
                 copyCutFileList.Clear();
             }
-            // The table is loaded again, so until that thread finishes every extension lookup
-            // returns MediaType_Other.
-            _dictMediaType.Clear();
+            // The table is swapped for an empty one and loaded again, so until that thread finishes
+            // every extension lookup returns MediaType_Other.
+            _dictMediaType = new Dictionary<string, string>();
             new System.Threading.Thread(loadMediaTypeOnThread).Start();
             if (g_dictFileParentIndex != null)
             {
@@ -562,19 +562,9 @@ namespace Jalteto
         {
             string auditFolderName = String.Format("{0}{1}", relativePath, folder.fileName);
             string folderKey = getLongLiveFolderKey(auditFolderName, destParentFolderId);
-            // If the key already exists it now names the new folder, so a folder made again at
-            // the same path replaces the earlier id.
-            if (dictLongLiveFolder.ContainsKey(folderKey))
-            {
-                long value = folder.fileId;
-                dictLongLiveFolder.Remove(folderKey);
-                dictLongLiveFolder.Add(folderKey, value);
-            }
-            else
-            {
-                // The first creation under this path and parent stores the new folder's id.
-                dictLongLiveFolder.Add(folderKey, folder.fileId);
-            }
+            // The key names the newest folder, so a folder made again at the same path replaces
+            // the earlier id.
+            dictLongLiveFolder[folderKey] = folder.fileId;
         }
 
         /// <summary>

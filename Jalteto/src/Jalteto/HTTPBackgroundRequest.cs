@@ -305,7 +305,7 @@ namespace Jalteto
                         this.countedBytesSent = bytesSent;
 
                         if (this.OnDidFinishLoadingSelector != null)
-                            this.OnDidFinishLoadingSelector(this, transfer.BytesSent);
+                            this.OnDidFinishLoadingSelector(this, bytesSent);
 
                         break;
                     }
