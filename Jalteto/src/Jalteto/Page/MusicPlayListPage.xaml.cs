@@ -206,6 +206,12 @@ namespace Jalteto
 
             return playerIndex;
         }
+
+        // 是否有下一曲（没有播放列表时为否）
+        private bool HasNextTrack()
+        {
+            return this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1;
+        }
         // 上一曲
         private void appbar_prev(object sender, EventArgs e)
         {
@@ -257,7 +263,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/pause.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = true;
-                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.HasNextTrack())
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
@@ -283,7 +289,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/play.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = true;
-                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.HasNextTrack())
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
@@ -309,7 +315,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/play.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = false;
-                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.HasNextTrack())
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
@@ -328,7 +334,7 @@ namespace Jalteto
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri("/Images/play.png", UriKind.Relative);
 
                     (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = false;
-                    if (this.ActivePlaylist != null && this.GetActiveTrackIndex() < this.ActivePlaylist.Tracks.Count - 1)
+                    if (this.HasNextTrack())
                     {
                         (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IsEnabled = true;
                     }
