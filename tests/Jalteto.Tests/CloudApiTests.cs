@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -42,10 +41,9 @@ namespace Jalteto.Tests
         /// </summary>
         private static T Answered<T>(string body, Action<Action<T>> start)
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
+            TcpListener listener = TestCloud.Silent();
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
-            Environment.SetEnvironmentVariable("CLOUD_API_URL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            Environment.SetEnvironmentVariable("CLOUD_API_URL", TestCloud.UrlOf(listener));
             System.Threading.Tasks.Task.Run(() =>
             {
                 using (TcpClient connection = listener.AcceptTcpClient())
@@ -395,10 +393,9 @@ namespace Jalteto.Tests
         [Fact]
         public void ACancelledTaskNeverAnswers()
         {
-            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
+            TcpListener silent = TestCloud.Silent();
             string serverUrl = Environment.GetEnvironmentVariable("CLOUD_API_URL");
-            Environment.SetEnvironmentVariable("CLOUD_API_URL", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+            Environment.SetEnvironmentVariable("CLOUD_API_URL", TestCloud.UrlOf(silent));
             try
             {
                 bool answered = false;

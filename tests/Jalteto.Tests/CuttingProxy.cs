@@ -33,7 +33,7 @@ namespace Jalteto.Tests
 
         public string Url
         {
-            get { return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port; }
+            get { return TestCloud.UrlOf(listener); }
         }
 
         private async Task Accept()
